@@ -881,10 +881,19 @@ namespace pNovo3_Search
                 allBackgroundWorkers.Add(backgroundWorker);
                 backgroundWorker.RunWorkerAsync(param_files[i] + " " + i);
             }
+            // As in the search stage, the next chunk to hand out follows the ones just started.
+            curr_file_index = thread_number;
 		}
 
         private void backgroundWorker_RunWorkerCompleted_predict(object sender, RunWorkerCompletedEventArgs e)
         {
+            // After Stop, as in the search stage, no further chunk is handed out and nothing is merged.
+            if (isStop)
+            {
+                output_information = "";
+                Output.Text = "";
+                return;
+            }
             try
             {
                 Output.ScrollToEnd();
