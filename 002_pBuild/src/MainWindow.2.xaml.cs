@@ -11,7 +11,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using Spire.Doc;
 using System.Windows.Controls;
 using System.Windows.Media.Media3D;
 using PdfSharp.Pdf;
@@ -20,7 +19,6 @@ using System.Windows.Media.Animation;
 using OxyPlot.Wpf;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using System.Management;
 
 namespace pBuild
 {
@@ -179,7 +177,7 @@ namespace pBuild
                 h.window_sizeChg_Or_ZoomPan();
             };
             this.DataContext = this;
-            Model2.RefreshPlot(true);
+            Model2.InvalidatePlot(true);
             if (selected_psm != null)
             {
                 h.window_sizeChg_Or_ZoomPan();

@@ -305,7 +305,7 @@ namespace pBuild
                 // dragged. This assumes every MouseUp follows such an enlargement.
                 annotation3.StrokeThickness /= 3;
                 annotation3.FontSize -= 4;
-                Model_FDR.RefreshPlot(false);
+                Model_FDR.InvalidatePlot(false);
                 e.Handled = true;
             };
             // The FDR buttons, textbox and Filter button are built only on the first call. Later
@@ -448,7 +448,7 @@ namespace pBuild
                 index = lineseries.Points.Count - 1;
             }
             fdr_ratio_line.Text = fdr_ratio_line.Y.ToString("P2") + ":" + lineseries.Points[index].X.ToString("N0");
-            Model_FDR.RefreshPlot(true);
+            Model_FDR.InvalidatePlot(true);
         }
         //Initial Statistics
         private void initial_Summary()

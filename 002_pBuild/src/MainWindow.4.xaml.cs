@@ -128,7 +128,7 @@ namespace pBuild
 
                     if (Model1 != null)
                     {
-                        Model1.RefreshPlot(true);
+                        Model1.InvalidatePlot(true);
                         // Nudging the row height by a tiny amount forces a layout pass, so the
                         // refreshed plot is remeasured.
                         data_RD.Height = new GridLength(data_RD.ActualHeight + 0.0000000001, GridUnitType.Pixel);

@@ -173,18 +173,18 @@ namespace pBuild
             // series list is then replaced by one peak per pixel bucket.
             for (int i = 0; i < selected_ms1.Peaks.Count; i++)
             {
-                var cur_list = new List<IDataPoint>();
+                var cur_list = new List<DataPoint>();
                 cur_list.Add(new DataPoint(selected_ms1.Peaks[i].Mass, 0));
                 cur_list.Add(new DataPoint(selected_ms1.Peaks[i].Mass, selected_ms1.Peaks[i].Intensity));
                 LineSeries cur_ls = new LineSeries();
                 cur_ls.Color = OxyColors.Black;
                 cur_ls.LineStyle = LineStyle.Solid;
                 cur_ls.StrokeThickness = dis_help.ddhms1.peak_size;
-                cur_ls.Points = cur_list;
+                cur_ls.Points.AddRange(cur_list);
                 cur_ls.YAxisKey = Model1.Axes[0].Key;
                 Model1.Series.Add(cur_ls);
             }
-            Collection<Series> allSeries = Model1.Series;
+            ElementCollection<Series> allSeries = Model1.Series;
             ObservableCollection<ObservableCollection<LineSeries>> temp_peak = new ObservableCollection<ObservableCollection<LineSeries>>();
             ObservableCollection<double> divisions = new ObservableCollection<double>();
             // One bucket per screen pixel. With a visible range of 400 to 1400 m/z over 1000
@@ -280,7 +280,7 @@ namespace pBuild
                 }
             }
             //在圈定范围内选择峰值强度较高的峰进行展示
-            Model1.Series = maxSeries;
+            Model1.Series.Clear(); foreach (Series kept in maxSeries) Model1.Series.Add(kept);
             // multiply rescales the tallest visible peak to 100, for the isotope drawing below.
             // cur_max_inten is 0 when no peak falls in view, which makes multiply infinite.
             multiply = 100 / cur_max_inten;
@@ -349,8 +349,8 @@ namespace pBuild
                 TextAnnotation value_textAnnotation = new TextAnnotation();
                 key_textAnnotation.Font = Display_Detail_Help.font_type;
                 value_textAnnotation.Font = key_textAnnotation.Font;
-                key_textAnnotation.HorizontalAlignment = OxyPlot.HorizontalAlignment.Left;
-                value_textAnnotation.HorizontalAlignment = key_textAnnotation.HorizontalAlignment;
+                key_textAnnotation.TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left;
+                value_textAnnotation.TextHorizontalAlignment = key_textAnnotation.TextHorizontalAlignment;
                 key_textAnnotation.FontSize = 12;
                 value_textAnnotation.FontSize = key_textAnnotation.FontSize;
                 key_textAnnotation.Stroke = OxyColors.Transparent;
@@ -363,9 +363,9 @@ namespace pBuild
                 value_textAnnotation.Text = value;
                 key_textAnnotation.FontWeight = OxyPlot.FontWeights.Bold;
                 value_textAnnotation.FontWeight = OxyPlot.FontWeights.Bold;
-                key_textAnnotation.Position = new DataPoint(Model1.Axes[1].InverseTransform(left_x), 0);
+                key_textAnnotation.TextPosition = new DataPoint(Model1.Axes[1].InverseTransform(left_x), 0);
                 left_x += get_annotation_width(key_textAnnotation);
-                value_textAnnotation.Position = new DataPoint(Model1.Axes[1].InverseTransform(left_x), 0);
+                value_textAnnotation.TextPosition = new DataPoint(Model1.Axes[1].InverseTransform(left_x), 0);
                 left_x += get_annotation_width(value_textAnnotation);
                 Model1.Annotations.Add(key_textAnnotation);
                 Model1.Annotations.Add(value_textAnnotation);
@@ -385,7 +385,7 @@ namespace pBuild
                 this.update_ms1_masserror(true);
             }
 
-            Model1.RefreshPlot(true);
+            Model1.InvalidatePlot(true);
 
         }
 
@@ -508,7 +508,7 @@ namespace pBuild
                 {
                     real_Y = 95;
                 }
-                delta_masserror.Position = new DataPoint(real_mz, real_Y);
+                delta_masserror.TextPosition = new DataPoint(real_mz, real_Y);
                 delta_masserror.Stroke = OxyColors.Transparent;
 
                 if (is_display)
@@ -616,9 +616,8 @@ namespace pBuild
                 one_width = (Model1.Axes[1].ActualMaximum - Model1.Axes[1].ActualMinimum) / ((int)Model1.Axes[1].ScreenMax.X - (int)Model1.Axes[1].ScreenMin.X);
             }
 
-            // Storing the scale marks the axis as initialised, so later calls use the MS1 plot's
-            // own pixel width.
-            Model1.Axes[1].Scale = 1 / one_width;
+            // The axis sets its own Scale (read-only in OxyPlot 2.2) when it is first drawn, which
+            // marks it as initialised, so later calls use the MS1 plot's own pixel width.
             this.ms1_draw_speedUp(one_width);
         }
 

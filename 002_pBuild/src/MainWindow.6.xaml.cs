@@ -22,12 +22,10 @@ using OxyPlot.Wpf;
 using _3DTools;
 using System.Windows.Media.Media3D;
 
-using XamlToys;
 
 using Petzold.Media3D;
 
 using System.Printing;
-using System.Management;
 using Microsoft.Win32;
 
 namespace pBuild
@@ -203,7 +201,7 @@ namespace pBuild
                 selected_ms1.Fragment_index = fragment_index;
                 if (Model1 != null)
                 {
-                    Model1.RefreshPlot(true);
+                    Model1.InvalidatePlot(true);
                 }
 
                 // Adding 1E-10 to the row height forces a layout pass without a visible size
@@ -247,7 +245,7 @@ namespace pBuild
                 selected_ms1.Fragment_index = fragment_index;
                 if (Model1 != null)
                 {
-                    Model1.RefreshPlot(true);
+                    Model1.InvalidatePlot(true);
                 }
                 data_RD.Height = new GridLength(data_RD.ActualHeight + 1E-10, GridUnitType.Pixel);
             }
@@ -284,7 +282,7 @@ namespace pBuild
 
 
 
-            Model1.RefreshPlot(true);
+            Model1.InvalidatePlot(true);
 
             data_RD.Height = new GridLength(data_RD.ActualHeight + 1E-10, GridUnitType.Pixel);
 
@@ -363,7 +361,7 @@ namespace pBuild
             selected_ms1.Fragment_index = fragment_index;
             if (Model1 != null)
             {
-                Model1.RefreshPlot(true);
+                Model1.InvalidatePlot(true);
             }
             data_RD.Height = new GridLength(data_RD.ActualHeight + 1E-10, GridUnitType.Pixel);
 
@@ -374,7 +372,7 @@ namespace pBuild
             if (Model2 == null) { return; }
             Model2.Axes[1].Reset();
             Model2.Axes[3].Reset();
-            Model2.RefreshPlot(true);
+            Model2.InvalidatePlot(true);
 
             data_RD.Height = new GridLength(data_RD.ActualHeight + 1E-10, GridUnitType.Pixel);
         }

@@ -18,12 +18,9 @@ using OxyPlot.Axes;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using System.Management;
 using System.Timers;
 using OxyPlot.Series;
 using Microsoft.Win32;
-using Spire.Doc;
-using Spire.Doc.Documents;
 using TextBox = System.Windows.Controls.TextBox;
 
 namespace pBuild
@@ -58,31 +55,31 @@ namespace pBuild
 			t1.MarkerFill = OxyColors.Blue;
 			t1.MarkerSize = 1;
 
-			List<IDataPoint> points1 = new List<IDataPoint>();
+			List<ScatterPoint> points1 = new List<ScatterPoint>();
 			for(int i=0;i<this.display_psms.Count;i++)
 			{
 				if (this.display_psms[i].Is_target_flag)
 				{
 					// The y value is -log10(Score), so smaller scores plot higher. A score of 0
 					// gives positive infinity, and a negative score gives NaN.
-					points1.Add(new DataPoint(this.display_psms[i].Delta_mass_PPM, -Math.Log10(this.display_psms[i].Score)));
+					points1.Add(new ScatterPoint(this.display_psms[i].Delta_mass_PPM, -Math.Log10(this.display_psms[i].Score)));
 				}
 			}
-			t1.Points = points1;
+			t1.Points.AddRange(points1);
 			model1.Series.Add(t1);
 
 			ScatterSeries t2 = new ScatterSeries();
 			t2.MarkerFill = OxyColors.Red;
 			t2.MarkerSize = 1;
-			List<IDataPoint> points2 = new List<IDataPoint>();
+			List<ScatterPoint> points2 = new List<ScatterPoint>();
 			for (int i = 0; i < this.display_psms.Count; i++)
 			{
 				if (this.display_psms[i].Is_target_flag==false)
 				{
-					points2.Add(new DataPoint(this.display_psms[i].Delta_mass_PPM, -Math.Log10(this.display_psms[i].Score)));
+					points2.Add(new ScatterPoint(this.display_psms[i].Delta_mass_PPM, -Math.Log10(this.display_psms[i].Score)));
 				}
 			}
-			t2.Points = points2;
+			t2.Points.AddRange(points2);
 			model1.Series.Add(t2);
 
 			return model1;

@@ -55,18 +55,14 @@ using System.Drawing;
 using System.Runtime.InteropServices.ComTypes;
 
 
-using System.Management;
 
  
-using BuildWindow;
 
  
-using pBuild.Struct;
 
  
 using OxyPlot.Wpf;
 
-using XamlToys;
 
 using Color = System.Drawing.Color;
 
@@ -75,21 +71,16 @@ using Point = System.Windows.Point;
  
 using pBuild.pLink;
 
-using pBuild.pLink_Help;
 
-using pBuild.pLink_Help.pLink_Quant_Help;
 
  
-using Spire.Doc;
 
-using Spire.Doc.Documents;
 
 using Image = System.Windows.Controls.Image;
 
 using Model3DGroup = System.Windows.Media.Media3D.Model3DGroup;
 
  
-using pBuild.pFind;
 
  
 
@@ -98,13 +89,11 @@ using System.Windows.Resources;
 using Petzold.Media3D;
 
  
-using System.Web.UI;
 
  
 using System.Printing;
 
  
-using pBuild.pQuant;
 
  
 using System.Windows.Xps.Packaging;
@@ -1390,7 +1379,7 @@ namespace pBuild
 
       this.DataContext = this;
 
-      Model2.RefreshPlot(true);
+      Model2.InvalidatePlot(true);
 
       // The tiny height change forces a layout pass so the plot redraws at its current size.
       data_RD.Height = new GridLength(data_RD.ActualHeight + .0000000001, GridUnitType.Pixel);

@@ -189,7 +189,7 @@ namespace pBuild
             model.Axes[1].Minimum = min_mz;
             model.Axes[1].Maximum = max_mz;
             model.Axes[1].Reset();
-            model.RefreshPlot(true);
+            model.InvalidatePlot(true);
         }
 
         private void ms1_setting_Clk(object sender, RoutedEventArgs e)

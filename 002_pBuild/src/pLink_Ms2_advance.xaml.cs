@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+
+namespace pBuild.pLink
+{
+    /// <summary>
+    /// Tries another cross-linked pair (sequences, modifications, link sites) against the
+    /// displayed spectrum: OK makes it the main window's psm_help_2, redraws the MS2 spectrum
+    /// and lists the pair's ions.
+    /// </summary>
+    public partial class Ms2_advance : Window
+    {
+        private MainWindow mainW = null;
+        private PSM psm = null;
+
+        public Ms2_advance(MainWindow mainW, PSM psm)
+        {
+            InitializeComponent();
+            this.mainW = mainW;
+            this.psm = psm;
+            sq1_txt.Text = psm.Sq;
+            mod1_txt.Text = psm.Mod_sites;
+            site1_txt.Text = psm.Link_site1.ToString();
+            sq2_txt.Text = psm.Sq2;
+            mod2_txt.Text = psm.Mod_sites2;
+            site2_txt.Text = psm.Link_site2.ToString();
+        }
+
+        private void ok_clk(object sender, RoutedEventArgs e)
+        {
+            // The tried pair is a copy; the result row keeps what was identified.
+            PSM pair = new PSM();
+            pair.Title = psm.Title;
+            pair.Pep_flag = psm.Pep_flag;
+            pair.Sq = sq1_txt.Text.Trim().ToUpper();
+            pair.Mod_sites = mod1_txt.Text;
+            pair.Sq2 = sq2_txt.Text.Trim().ToUpper();
+            pair.Mod_sites2 = mod2_txt.Text;
+            int flag = int.Parse(psm.Pep_flag.Split('|')[0]);
+            Peptide pep1, pep2;
+            try
+            {
+                pep1 = PSMions.get_peptide(pair.Sq, pair.Mod_sites, flag);
+                pep2 = PSMions.get_peptide(pair.Sq2, pair.Mod_sites2, flag);
+                pair.Link_site1 = int.Parse(site1_txt.Text);
+                pair.Link_site2 = int.Parse(site2_txt.Text);
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("Please input sequences of letters, modifications as \"site,name;\" and integer link sites.");
+                return;
+            }
+
+            PSM_Help shown = mainW.Dis_help.Psm_help;
+            PSM_Help_2 help = new PSM_Help_2("HCD");
+            help.Ppm_mass_error = shown.Ppm_mass_error;
+            help.Da_mass_error = shown.Da_mass_error;
+            help.ion_types = shown.ion_types;
+            // Drawn as the main window draws a cross-linked PSM: both peptides on the spectrum.
+            help.Switch_PSM_Help(shown.Spec, new List<Peptide>() { pep1, pep2 }, new List<double>(), new List<int>() { shown.Spec.Charge, shown.Spec.Charge });
+            help.Pep1 = pep1;
+            help.Pep2 = pep2;
+            mainW.psm_help_2 = help;
+            mainW.Dis_help = new Display_Help(help, mainW.Dis_help.ddh, mainW.Dis_help.ddhms1);
+            Ms2_setting.redraw(mainW);
+            new PSMions(mainW, pair).Show();
+        }
+    }
+}

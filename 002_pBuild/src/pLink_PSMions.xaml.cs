@@ -1,0 +1,73 @@
+using System.Collections.ObjectModel;
+using System.Text;
+using System.Windows;
+
+namespace pBuild.pLink
+{
+    /// <summary>
+    /// The fragment ions of both peptides of a cross-linked PSM matched against the displayed
+    /// spectrum, with the tolerance and ion series it is displayed with. A fragment holding the
+    /// link site also carries the other peptide and the linker.
+    /// </summary>
+    public partial class PSMions : Window
+    {
+        public PSMions(MainWindow mainW, PSM psm)
+        {
+            InitializeComponent();
+            PSM_Help shown = mainW.Dis_help.Psm_help;
+            int flag = int.Parse(psm.Pep_flag.Split('|')[0]);
+            Peptide pep1 = get_peptide(psm.Sq, psm.Mod_sites, flag);
+            Peptide pep2 = get_peptide(psm.Sq2, psm.Mod_sites2, flag);
+            // Pep_flag is "label|link", the link counted from 1 in the task's linkers; a .plabel
+            // result has only Link_mass.
+            string[] flags = psm.Pep_flag.Split('|');
+            int link = flags.Length > 1 ? int.Parse(flags[1]) - 1 : 0;
+            double link_mass = link < mainW.pLink_result.Link_masses.Count ? mainW.pLink_result.Link_masses[link] : mainW.pLink_result.Link_mass;
+
+            StringBuilder sb = new StringBuilder();
+            sb.AppendLine("#" + psm.Title);
+            sb.AppendLine("ion\tm/z\tmatched m/z\tintensity");
+            write_ions(sb, shown, pep1, psm.Link_site1, PSM_Help.peptide_mass(pep2, flag) + link_mass);
+            write_ions(sb, shown, pep2, psm.Link_site2, PSM_Help.peptide_mass(pep1, flag) + link_mass);
+            ions_txt.Text = sb.ToString();
+        }
+
+        /// <summary>
+        /// Throws on a sequence with other characters than A-Z or a malformed modification list.
+        /// </summary>
+        internal static Peptide get_peptide(string sq, string mod_sites, int flag)
+        {
+            Peptide pep = new Peptide(sq);
+            double pepmass = 0;
+            pep.Mods = Modification.get_modSites(sq, mod_sites, flag, ref pepmass);
+            pep.Pepmass = pepmass;
+            pep.Tag_Flag = flag;
+            return pep;
+        }
+
+        /// <summary>
+        /// One line per ion: name (with "*" when it holds the link site), m/z, matched peak m/z and
+        /// intensity (both 0 when no peak matched).
+        /// </summary>
+        private static void write_ions(StringBuilder sb, PSM_Help shown, Peptide pep, int link_site, double partner_mass)
+        {
+            PSM_Help help = new PSM_Help(shown);
+            help.Switch_PSM_Help(shown.Spec, pep);
+            int mode = help.match_mode();
+            int n = pep.Sq.Length;
+            sb.AppendLine(">" + pep.Sq + " (" + link_site + ")");
+            foreach (PSM_Help.Ion ion in PSM_Help.get_ions(pep, pep.Tag_Flag, help.Spec.Charge, help.ion_types))
+            {
+                // An N-terminal fragment of length i holds sites 1..i, a C-terminal one sites
+                // n-i+1..n. Each '+' of the name is one more charge.
+                bool linked = ion.N_term ? ion.Position >= link_site : ion.Position > n - link_site;
+                int charge = ion.Name.Length - ion.Name.TrimEnd('+').Length + 1;
+                double mz = linked ? ion.Mz + partner_mass / charge : ion.Mz;
+                int index = help.match_peak(mz, mode);
+                ObservableCollection<PEAK> peaks = help.Spec.Peaks;
+                sb.AppendLine(ion.Name + (linked ? "*" : "") + "\t" + mz.ToString("F5") + "\t" + (index == -1 ? 0 : peaks[index].Mass).ToString("F5")
+                    + "\t" + (index == -1 ? 0 : peaks[index].Intensity).ToString("F2"));
+            }
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using pBuild;
+using pBuild.Report;
+using Xunit;
+
+[Collection("Config_Help")]
+public class ReportTests
+{
+    [Fact]
+    public void Word_report_counts_the_target_psms_and_lists_every_psm_with_its_ratio()
+    {
+        string file = Path.Combine(Path.GetTempPath(), "pBuild_report_test.docx");
+        List<PSM> psms = new List<PSM>
+        {
+            // No specificity given: the char 0 it writes must not break the document.
+            new PSM { Id = 1, Title = "R.1.1.2.0.dta", Sq = "PEPTMDE", Ratio = 2 },
+            new PSM { Id = 2, Title = "R.2.2.2.0.dta", Sq = "PEPTMDE", Mod_sites = "5,Oxidation[M]#0;" },
+            new PSM { Id = 3, Title = "R.3.3.2.0.dta", Sq = "PEPTMDE", Mod_sites = "5,Oxidation[M]#0;" },
+            new PSM { Id = 4, Title = "R.4.4.2.0.dta", Sq = "KEDTPEP", Is_target_flag = false },
+        };
+        Summary_Result_Information summary = new Summary_Result_Information { Specific = 0.75, Mean = 1.5 };
+
+        Report_Help.write_report(file, new Task { folder_path = "T", has_ratio = true }, "pFind", psms, 5, summary);
+
+        using (WordprocessingDocument doc = WordprocessingDocument.Open(file, false))
+        {
+            List<Table> tables = doc.MainDocumentPart.Document.Body.Elements<Table>().ToList();
+            Dictionary<string, string> values = tables[0].Elements<TableRow>().ToDictionary(r => r.Elements<TableCell>().First().InnerText, r => r.Elements<TableCell>().Last().InnerText);
+            // Decoys are counted apart; the two oxidised PSMs are one peptide, all three one sequence.
+            Assert.Equal(new[] { "3", "1", "2", "1", "5" }, new[] { "PSMs", "Decoy PSMs", "Peptides", "Sequences", "Proteins" }.Select(k => values[k]));
+            Assert.Equal(("0.75", "1.5"), (values["Specific"], values["Ratio mean"]));
+            List<string[]> rows = tables[1].Elements<TableRow>().Select(r => r.Elements<TableCell>().Select(c => c.InnerText).ToArray()).ToList();
+            Assert.Equal(PSM.ToHeaderWithRatio().Split('\t'), rows[0]);
+            // One row a PSM, decoys too, its ratio in the ratio column.
+            Assert.Equal(psms.Select(p => p.Title), rows.Skip(1).Select(r => r[1]));
+            Assert.Equal("2", rows[1][16]);
+        }
+        File.Delete(file);
+    }
+}
