@@ -15,7 +15,7 @@ namespace pBuild
         /// <summary>
         /// "pBuild.exe task.tsk" opens that task. When pBuild already runs, the task path is handed
         /// to it (MainWindow.WndProc opens it) and this start ends before any window opens.
-        /// StartupUri then opens MainWindow, which reads the path from Properties.
+        /// MainWindow reads the path from Properties; without one it shows itself after the splash.
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
@@ -23,6 +23,7 @@ namespace pBuild
             instance_mutex = new Mutex(true, "pBuild_single_instance", out is_first);
             if (e.Args.Length == 0)
             {
+                new MainWindow();
                 return;
             }
             if (!is_first)
@@ -32,6 +33,7 @@ namespace pBuild
                 Environment.Exit(0);
             }
             this.Properties["ArbitraryArgName"] = e.Args[0];
+            new MainWindow().Show();
         }
     }
 }

@@ -512,8 +512,10 @@ namespace pBuild
                 this.welcome_process = null;
                 this.welcome_timer.Stop();
                 this.welcome_timer = null;
-                this.Show();
+                // InitializeComponent first, so SourceInitialized (which hooks WndProc) is wired
+                // before Show creates the window handle.
                 this.InitializeComponent();
+                this.Show();
                 this.recent_tasks.ItemsSource = this.startPage.recent_taskInfo;
                 // An empty recent-task list is hidden rather than shown as a blank box.
                 if (this.startPage.recent_taskInfo.Count == 0)
