@@ -13,9 +13,11 @@ namespace pBuild
         private static Mutex instance_mutex;
 
         /// <summary>
-        /// "pBuild.exe task.tsk" opens that task. When pBuild already runs, the task path is handed
-        /// to it (MainWindow.WndProc opens it) and this start ends before any window opens.
-        /// MainWindow reads the path from Properties; without one it shows itself after the splash.
+        /// "pBuild.exe task.tsk" (or the task folder) opens that task. When pBuild already runs,
+        /// the task path is handed to it (MainWindow.WndProc opens it) and this start ends before
+        /// any window opens. MainWindow reads the path from Properties; without one it shows itself
+        /// after the splash. The task is passed on as the full path of its folder, the form
+        /// load_task and the recent-task list take.
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
@@ -26,13 +28,18 @@ namespace pBuild
                 new MainWindow();
                 return;
             }
+            string task_path = Path.GetFullPath(e.Args[0]);
+            if (File.Exists(task_path))
+            {
+                task_path = Path.GetDirectoryName(task_path);
+            }
             if (!is_first)
             {
-                File.WriteAllText(Task.task_path_process, e.Args[0]);
+                File.WriteAllText(Task.task_path_process, task_path);
                 NativeMethods.PostMessage((IntPtr)NativeMethods.HWND_BROADCAST, NativeMethods.WM_SHOWME, IntPtr.Zero, IntPtr.Zero);
                 Environment.Exit(0);
             }
-            this.Properties["ArbitraryArgName"] = e.Args[0];
+            this.Properties["ArbitraryArgName"] = task_path;
             new MainWindow().Show();
         }
     }

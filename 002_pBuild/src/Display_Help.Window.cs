@@ -32,11 +32,11 @@ namespace pBuild
             this.mainW = mainW;
         }
 
-        /// <summary>
-        /// Mixed_Spectra carries no figures, so display_mixed_spectra counts the window's PSMs.
-        /// </summary>
+        private List<Mixed_Spectra> mixed_spectra;
+
         public Display_Help(List<Mixed_Spectra> mixed_spectra, MainWindow mainW)
         {
+            this.mixed_spectra = mixed_spectra;
             this.mainW = mainW;
         }
 
@@ -118,24 +118,11 @@ namespace pBuild
         }
 
         /// <summary>
-        /// Number of spectra identified with 1, 2, ... peptides, a spectrum being the raw file and
-        /// scan of the PSM titles.
+        /// Number of spectra identified with 1, 2, ... peptides.
         /// </summary>
         public PlotModel display_mixed_spectra()
         {
-            Dictionary<string, int> peptides = new Dictionary<string, int>();
-            foreach (PSM psm in mainW.psms)
-            {
-                string[] parts = psm.Title.Split('.');
-                string spectrum = parts[0] + "." + (parts.Length > 1 ? parts[1] : "");
-                peptides[spectrum] = peptides.ContainsKey(spectrum) ? peptides[spectrum] + 1 : 1;
-            }
-            List<PEAK_MS1> counts = new List<PEAK_MS1>();
-            foreach (IGrouping<int, int> group in peptides.Values.GroupBy(n => n).OrderBy(g => g.Key))
-            {
-                counts.Add(new PEAK_MS1(group.Key, group.Count(), 0));
-            }
-            return distribution(counts, "#Peptides per Spectrum", "#Spectra");
+            return distribution(mixed_spectra.Select(m => new PEAK_MS1(m.peptide_number, m.spectra_number, 0)).ToList(), "#Peptides per Spectrum", "#Spectra");
         }
 
         public PlotModel display_specific()
@@ -154,8 +141,7 @@ namespace pBuild
         }
 
         /// <summary>
-        /// Number of the window's PSMs carrying each modification (Identification_Modification
-        /// names them only).
+        /// Number of target PSMs carrying each modification.
         /// </summary>
         public PlotModel display_modification()
         {
@@ -170,7 +156,7 @@ namespace pBuild
             foreach (Identification_Modification modification in modifications)
             {
                 names.Labels.Add(modification.modification_name);
-                series.Items.Add(new BarItem(mainW.psms.Count(p => p.Mod_sites.Contains(modification.modification_name))));
+                series.Items.Add(new BarItem(modification.psm_number));
             }
             model.Axes.Add(names);
             model.Axes.Add(axis(AxisPosition.Bottom, "#PSMs", 0, double.NaN));

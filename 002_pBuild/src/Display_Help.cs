@@ -541,13 +541,18 @@ namespace pBuild
             string[] labels = new string[spec.Peaks.Count];
             int[] peak_colors = Enumerable.Repeat(-1, spec.Peaks.Count).ToArray();
             Dictionary<int, ScatterSeries> errors = new Dictionary<int, ScatterSeries>();
+            // A cross-linked pair: an ion holding the link site also carries the other peptide
+            // and the linker.
+            pLink.PSM_Help_2 link = peps.Count == 2 ? psm_help as pLink.PSM_Help_2 : null;
             for (int k = 0; k < peps.Count; k++)
             {
                 bool[] n_term = new bool[peps[k].Sq.Length + 1];
                 bool[] c_term = new bool[peps[k].Sq.Length + 1];
+                double partner_mass = link == null ? 0 : PSM_Help.peptide_mass(peps[1 - k], peps[1 - k].Tag_Flag) + link.Link_mass;
                 foreach (PSM_Help.Ion ion in PSM_Help.get_ions(peps[k], peps[k].Tag_Flag, charges[k], psm_help.ion_types))
                 {
-                    int index = psm_help.match_peak(ion.Mz, mode);
+                    double mz = link == null ? ion.Mz : ion.Mz + pLink.PSM_Help_2.link_shift(ion, peps[k].Sq.Length, k == 0 ? link.Link_site1 : link.Link_site2, partner_mass);
+                    int index = psm_help.match_peak(mz, mode);
                     if (index == -1)
                     {
                         continue;
@@ -570,8 +575,8 @@ namespace pBuild
                             errors[color].YAxisKey = error_key;
                             errors[color].XAxisKey = "MZ";
                         }
-                        double deviation = spec.Peaks[index].Mass - ion.Mz;
-                        errors[color].Points.Add(new ScatterPoint(ion.Mz, mode == 1 ? deviation * 1E6 / ion.Mz : deviation));
+                        double deviation = spec.Peaks[index].Mass - mz;
+                        errors[color].Points.Add(new ScatterPoint(mz, mode == 1 ? deviation * 1E6 / mz : deviation));
                     }
                 }
                 n_matched.Add(n_term);

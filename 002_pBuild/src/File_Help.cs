@@ -259,8 +259,8 @@ namespace pBuild
 
         /// <summary>
         /// A .pf1 file holds one binary record per MS1 scan: int scan, int n, n pairs (double m/z,
-        /// double intensity), double retention time (minutes). Its index .pf1idx has the layout
-        /// of .pf2idx. min_scan and max_scan widen to the scans of this file.
+        /// double intensity), double retention time (seconds, as the MS1 view shows it). Its index
+        /// .pf1idx has the layout of .pf2idx. min_scan and max_scan widen to the scans of this file.
         /// </summary>
         public static Hashtable read_ms1_index(string path, ref int min_scan, ref int max_scan)
         {
@@ -364,10 +364,11 @@ namespace pBuild
         #region quantification
         /// <summary>
         /// The quantification file (Task.quantification_file) is a text file of records, one per
-        /// precursor. A record starts with its key line "RECORD\traw\tscan\tcharge"; its other
-        /// lines are those Getlist.GetEvidenceFromList reads. start[k] and end[k] get the byte
-        /// range of record k, and qut_scan_hash the key "title_hash[raw].scan.charge" -> k. False
-        /// when the file cannot be read.
+        /// precursor. A record starts with its key line "RECORD\traw\tscan\tprecursor", the fields
+        /// 0, 1 and 4 of the PSM titles ("raw.scan.scan.charge.precursor.dta") the viewers look it
+        /// up by; its other lines are those Getlist.GetEvidenceFromList reads. start[k] and end[k]
+        /// get the byte range of record k, and qut_scan_hash the key
+        /// "title_hash[raw].scan.precursor" -> k. False when the file cannot be read.
         /// </summary>
         public static bool create_3D_index(string path, int osType, Hashtable title_hash, ref ObservableCollection<long> start, ref ObservableCollection<long> end, ref Hashtable qut_scan_hash)
         {
@@ -430,6 +431,46 @@ namespace pBuild
         #endregion
 
         #region PSMs
+        /// <summary>
+        /// The PSMs of a pFind.spectra file (none when it is missing), numbered from 1. It is
+        /// tab-separated with a header line first, one PSM a line: 0 title, 1 charge, 2 spectrum
+        /// MH+, 3 q-value, 4 score, 5 sequence, 6 calculated MH+, 7 mass deviation (Da), 8 mass
+        /// deviation (ppm), 9 missed cleavages, 10 modifications (Mod_sites form), 11 specificity
+        /// (S, N, C or another letter), 12 proteins (each AC followed by '/'), 13 "target" or
+        /// "decoy", 14 label ("label|...", the label index first).
+        /// </summary>
+        public static ObservableCollection<PSM> readPSM_pFind(string path)
+        {
+            ObservableCollection<PSM> psms = new ObservableCollection<PSM>();
+            foreach (string line in File.Exists(path) ? File.ReadLines(path).Skip(1) : new string[0])
+            {
+                string[] items = line.Split('\t');
+                if (items.Length < 15)
+                {
+                    continue;
+                }
+                PSM psm = new PSM();
+                psm.Id = psms.Count + 1;
+                psm.Title = items[0];
+                psm.Charge = int.Parse(items[1]);
+                psm.Spectra_mass = double.Parse(items[2]);
+                psm.Q_value = double.Parse(items[3]);
+                psm.Score = double.Parse(items[4]);
+                psm.Sq = items[5];
+                psm.Theory_sq_mass = double.Parse(items[6]);
+                psm.Delta_mass = double.Parse(items[7]);
+                psm.Delta_mass_PPM = double.Parse(items[8]);
+                psm.Missed_cleavage_number = int.Parse(items[9]);
+                psm.Mod_sites = items[10];
+                psm.Specific_flag = items[11] == "" ? ' ' : items[11][0];
+                psm.AC = items[12];
+                psm.Is_target_flag = items[13] == "target";
+                psm.Pep_flag = items[14].Split('|')[0];
+                psms.Add(psm);
+            }
+            return psms;
+        }
+
         /// <summary>
         /// Indexes psms for the redundancy filters: title_index_hash gives the index of a title,
         /// sq_index_hash a List&lt;int&gt; of the indexes of a sequence. hash_first[i] is the first

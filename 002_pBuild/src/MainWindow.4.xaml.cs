@@ -125,6 +125,12 @@ namespace pBuild
                     // and peak index, which are stored on the selected spectrum.
                     selected_ms1.Pepmass = pepmass;
                     selected_ms1.Fragment_index = index;
+                    // The chromatogram timer runs while this tab shows an MS1 scan; the other
+                    // tabs stop it.
+                    if (timer != null)
+                    {
+                        timer.Start();
+                    }
 
                     if (Model1 != null)
                     {

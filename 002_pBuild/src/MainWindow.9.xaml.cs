@@ -116,9 +116,8 @@ namespace pBuild
 
     private void update_mix(ObservableCollection<PSM> psms, ref Hashtable mix_all, ref Hashtable mix_nan)
       {
-      // Counts PSMs per scan: the key is the second dot-separated field of the title, so PSMs from
-      // different files that share a scan number fall into the same bucket. A title with no dot
-      // throws here.
+      // Counts PSMs per spectrum: the key is the raw file and scan, the first two dot-separated
+      // fields of the title. A title with no dot throws here.
       Hashtable title_count_hash = new Hashtable();
 
       // Holds only a marker per scan. A scan is flagged once any of its PSMs has an extreme ratio,
@@ -131,9 +130,9 @@ namespace pBuild
 
       for (i = 0; i < psms.Count; i++)
         {
-        // The title is split on '.' only and field 1 is taken as the scan key. Titles with fewer
-        // than two parts throw IndexOutOfRangeException.
-        string title_part = psms[i].Title.Split('.')[1];
+        // The title is split on '.' only and fields 0 and 1 make the key. Titles with fewer than
+        // two parts throw IndexOutOfRangeException.
+        string title_part = psms[i].Title.Split('.')[0] + "." + psms[i].Title.Split('.')[1];
 
         if (title_count_hash[title_part] == null)
           {

@@ -17,14 +17,9 @@ namespace pBuild
     /// Opening a pFind task (its tree node, the background load, the FDR filter), building the
     /// summary, peptide and protein views, and the handlers of the two grids.
     ///
-    /// Besides the files Task and File_Help read, a pFind result folder holds two tab-separated
-    /// text files, each with a header line first:
-    ///   pFind.spectra  one PSM a line: 0 title, 1 charge, 2 spectrum MH+, 3 q-value, 4 score,
-    ///                  5 sequence, 6 calculated MH+, 7 mass deviation (Da), 8 mass deviation (ppm),
-    ///                  9 missed cleavages, 10 modifications (Mod_sites form), 11 specificity (S, N,
-    ///                  C or another letter), 12 proteins ('/'-separated ACs), 13 "target" or
-    ///                  "decoy", 14 label ("label|...", the label index first)
-    ///   pFind.protein  one protein a line: 0 AC, 1 description, 2 sequence
+    /// Besides the files Task and File_Help read (pFind.spectra by File_Help.readPSM_pFind), a
+    /// pFind result folder holds pFind.protein, tab-separated with a header line first, one
+    /// protein a line: 0 AC, 1 description, 2 sequence.
     /// </summary>
     public partial class MainWindow : Window, INotifyPropertyChanged
     {
@@ -48,6 +43,11 @@ namespace pBuild
             if (backgroundWorker.IsBusy)
             {
                 return;
+            }
+            // The views are rebuilt without a selected PSM, which the MS1 chromatogram timer needs.
+            if (timer != null)
+            {
+                timer.Stop();
             }
             if (task != null && task.folder_path == path && all_psms.Count > 0)
             {
@@ -173,36 +173,7 @@ namespace pBuild
             File_Help.update_AA_Mass(task.all_aa_files);
 
             worker.ReportProgress(10);
-            ObservableCollection<PSM> read_psms = new ObservableCollection<PSM>();
-            string spectra_file = task.folder_result_path + "pFind.spectra";
-            IEnumerable<string> lines = File.Exists(spectra_file) ? File.ReadLines(spectra_file).Skip(1) : new string[0];
-            foreach (string line in lines)
-            {
-                string[] items = line.Split('\t');
-                if (items.Length < 15)
-                {
-                    continue;
-                }
-                PSM psm = new PSM();
-                psm.Id = read_psms.Count + 1;
-                psm.Title = items[0];
-                psm.Charge = int.Parse(items[1]);
-                psm.Spectra_mass = double.Parse(items[2]);
-                psm.Q_value = double.Parse(items[3]);
-                psm.Score = double.Parse(items[4]);
-                psm.Sq = items[5];
-                psm.Theory_sq_mass = double.Parse(items[6]);
-                psm.Delta_mass = double.Parse(items[7]);
-                psm.Delta_mass_PPM = double.Parse(items[8]);
-                psm.Missed_cleavage_number = int.Parse(items[9]);
-                psm.Mod_sites = items[10];
-                psm.Specific_flag = items[11] == "" ? ' ' : items[11][0];
-                psm.AC = items[12];
-                psm.Is_target_flag = items[13] == "target";
-                psm.Pep_flag = items[14].Split('|')[0];
-                read_psms.Add(psm);
-            }
-            all_psms = read_psms;
+            all_psms = File_Help.readPSM_pFind(task.folder_result_path + "pFind.spectra");
             update_psms_By_FDR(Config_Help.fdr_value);
             worker.ReportProgress(40);
 
@@ -351,12 +322,16 @@ namespace pBuild
 
         /// <summary>
         /// Keeps in psms the PSMs of all_psms within the FDR (q-value at most fdr), which becomes
-        /// the FDR in force.
+        /// the FDR in force. The proteins, which index psms, are rebuilt when next shown.
         /// </summary>
         private void update_psms_By_FDR(double fdr)
         {
             Config_Help.fdr_value = fdr;
             psms = new ObservableCollection<PSM>(all_psms.Where(p => p.Q_value <= fdr));
+            if (protein_panel != null)
+            {
+                protein_panel.identification_proteins.Clear();
+            }
         }
 
         /// <summary>
@@ -378,8 +353,9 @@ namespace pBuild
         /// <summary>
         /// Counts the summary of the target PSMs in psms into summary_result_information:
         /// specificity shares, distinct sequences per length and per missed cleavages, the share
-        /// of each raw file's MS2 scans identified, the modifications by PSM count, and the ratio
-        /// figures when the task has ratios. The one caller passes "": nothing is read from a
+        /// of each raw file's MS2 scans identified, the modifications by PSM count (update_mod),
+        /// the spectra by number of peptides (update_mix), and the ratio figures when the task has
+        /// ratios. The one caller passes "": nothing is read from a
         /// file, everything is counted from the PSMs loaded.
         /// </summary>
         private void read_summary_txt(string path)
@@ -400,8 +376,14 @@ namespace pBuild
                 int identified = targets.Where(p => Equals(title_hash[p.get_rawname()], i)).Select(p => p.get_scan()).Distinct().Count();
                 summary_result_information.raw_rates.Add(new PEAK_MS1(i + 1, ms2_scan_hash[i].Count == 0 ? 0 : identified / (double)ms2_scan_hash[i].Count, 0));
             }
-            foreach (IGrouping<string, string> g in targets.SelectMany(p => Modification.get_modSites(p.Mod_sites).Select(m => m.Mod_name).Distinct()).GroupBy(m => m).OrderByDescending(g => g.Count()))
-                summary_result_information.modifications.Add(new Identification_Modification() { modification_name = g.Key });
+            ObservableCollection<PSM> target_psms = new ObservableCollection<PSM>(targets);
+            Hashtable mods = new Hashtable(), mix_all = new Hashtable(), mix_nan = new Hashtable();
+            update_mod(target_psms, ref mods);
+            foreach (DictionaryEntry m in mods.Cast<DictionaryEntry>().OrderByDescending(m => (int)m.Value))
+                summary_result_information.modifications.Add(new Identification_Modification() { modification_name = (string)m.Key, psm_number = (int)m.Value });
+            update_mix(target_psms, ref mix_all, ref mix_nan);
+            foreach (DictionaryEntry m in mix_all.Cast<DictionaryEntry>().OrderBy(m => (int)m.Key))
+                summary_result_information.mixed_spectra.Add(new Mixed_Spectra() { peptide_number = (int)m.Key, spectra_number = (int)m.Value });
             if (task.has_ratio)
             {
                 read_Summary_Quant(ref summary_result_information);
@@ -498,14 +480,17 @@ namespace pBuild
         }
 
         /// <summary>
-        /// Removes the export folders of the tasks outside the task tree: pLink_tmp, used without a
-        /// task, and the one of the pLink or pNovo task shown.
+        /// Removes the export folders of the tasks outside the task tree: pLink_tmp and pBuild_tmp
+        /// in the working folder, used without a task, and the one of the pLink or pNovo task shown.
         /// </summary>
         private void clear_pLink_tempFolder()
         {
-            if (Directory.Exists("pLink_tmp"))
+            foreach (string folder in new string[] { "pLink_tmp", File_Help.pBuild_tmp_file })
             {
-                Directory.Delete("pLink_tmp", true);
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
             }
             if (task != null && task_flag != "pFind" && Directory.Exists(task.folder_result_path + File_Help.pBuild_tmp_file))
             {
@@ -521,6 +506,11 @@ namespace pBuild
         private void s_ch(object sender, object e)
         {
             selected_size.Text = data.SelectedItems.Count.ToString();
+            // The MS1 chromatogram timer follows the selected PSM; the MS1 tab starts it again.
+            if (timer != null)
+            {
+                timer.Stop();
+            }
             selected_psm = data.SelectedItem as PSM;
             if (selected_psm == null)
             {
@@ -555,6 +545,11 @@ namespace pBuild
                     pLink.PSM_Help_2 help_2 = new pLink.PSM_Help_2(task == null ? "HCD" : task.HCD_ETD_Type);
                     help_2.Pep1 = peps[0];
                     help_2.Pep2 = peps[1];
+                    help_2.set_link(link_psm, pLink_result);
+                    // Matched with the tolerance and ion series set for psm_help (Ms2_setting).
+                    help_2.Ppm_mass_error = psm_help.Ppm_mass_error;
+                    help_2.Da_mass_error = psm_help.Da_mass_error;
+                    help_2.ion_types = psm_help.ion_types;
                     help = help_2;
                 }
                 help.Switch_PSM_Help(spec, peps, new List<double>(), peps.Select(p => spec.Charge).ToList());

@@ -45,11 +45,11 @@ namespace pBuild
         {
             ObservableCollection<Protein> protein_list = protein_data.ItemsSource as ObservableCollection<Protein>;
 
-            // Selections are read by index while items are removed from the list itself. This
-            // assumes SelectedItems does not shrink as items leave ItemsSource.
-            for (int i = 0; i < protein_data.SelectedItems.Count; i++)
+            // SelectedItems shrinks as items leave ItemsSource, so the selection is copied first.
+            List<object> selected = protein_data.SelectedItems.Cast<object>().ToList();
+            for (int i = 0; i < selected.Count; i++)
             {
-                Protein protein = protein_data.SelectedItems[i] as Protein;
+                Protein protein = selected[i] as Protein;
                 protein_list.Remove(protein);
             }
 

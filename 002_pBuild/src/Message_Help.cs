@@ -11,8 +11,8 @@ namespace pBuild
         public static string FOLDER_NOT_EXIST = "The task folder does not exist and has been removed from the recent tasks.";
         public static string LOAD_INI_START = "Loading the configuration...";
         public static string LOAD_PSMS_START = "Loading the PSMs...";
-        public static string LOAD_SS_START = "Loading the proteins...";
-        public static string LOAD_PARSE_QUANT_START = "Loading the spectra and the quantification...";
+        public static string LOAD_SS_START = "Loading the spectra...";
+        public static string LOAD_PARSE_QUANT_START = "Loading the quantification...";
         public static string LOAD_RATIO_START = "Loading the ratios...";
         public static string LOAD_CAND_START = "Indexing the PSMs...";
         public static string LOAD_OK = "Loaded.";

@@ -51,16 +51,16 @@ namespace pBuild
             }
         }
 
+        /// <summary>
+        /// The spectrum, peptide, tolerances and ion series of psm_help, for one peptide (a mixed
+        /// spectrum's other peptides are not taken).
+        /// </summary>
         public PSM_Help(PSM_Help psm_help)
         {
             Spec = psm_help.Spec;
             Pep = psm_help.Pep;
             Ppm_mass_error = psm_help.Ppm_mass_error;
             Da_mass_error = psm_help.Da_mass_error;
-            Mix_Flag = psm_help.Mix_Flag;
-            Peptide_Number = psm_help.Peptide_Number;
-            peps = psm_help.peps;
-            charges = psm_help.charges;
             ion_types = psm_help.ion_types;
         }
 
@@ -124,6 +124,7 @@ namespace pBuild
             public double Mz;
             public int Position;
             public bool N_term;
+            public int Charge;
         }
 
         /// <summary>
@@ -163,6 +164,7 @@ namespace pBuild
                         ion.Mz = (neutral + z * Proton) / z;
                         ion.Position = i;
                         ion.N_term = n_term;
+                        ion.Charge = z;
                         ions.Add(ion);
                     }
                 }

@@ -37,10 +37,11 @@ namespace pBuild.Similarity
 
         /// <summary>
         /// Writes "#" and the title, then the ion lines of write_ions_file numbered 1, and returns
-        /// file_path.
+        /// file_path. Its folder (the task's export folder) is made when missing.
         /// </summary>
         public string write_file(string file_path)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(file_path));
             StreamWriter sw = new StreamWriter(file_path);
             sw.WriteLine("#" + title);
             write_ions_file(sw, 1);

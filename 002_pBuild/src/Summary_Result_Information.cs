@@ -43,10 +43,19 @@ namespace pBuild
     public class Identification_Modification
     {
         public string modification_name;
+        /// <summary>
+        /// Target PSMs carrying the modification.
+        /// </summary>
+        public int psm_number;
     }
 
+    /// <summary>
+    /// spectra_number spectra are identified with peptide_number peptides each.
+    /// </summary>
     public class Mixed_Spectra
     {
+        public int peptide_number;
+        public int spectra_number;
     }
 
     public class Scan_Raw

@@ -54,18 +54,7 @@ namespace pBuild
             }
             else if (task.check_task_path(path, "pFind"))
             {
-                // pFind.spectra (see MainWindow.Task.cs): 0 title, 3 q-value, 5 sequence,
-                // 10 modifications, 13 target or decoy; a header line first.
-                string spectra_file = task.folder_result_path + "pFind.spectra";
-                foreach (string line in File.Exists(spectra_file) ? File.ReadLines(spectra_file).Skip(1) : new string[0])
-                {
-                    string[] items = line.Split('\t');
-                    if (items.Length < 15)
-                    {
-                        continue;
-                    }
-                    psms.Add(new PSM { Title = items[0], Q_value = double.Parse(items[3]), Sq = items[5], Mod_sites = items[10], Is_target_flag = items[13] == "target" });
-                }
+                psms.AddRange(File_Help.readPSM_pFind(task.folder_result_path + "pFind.spectra"));
             }
             else
             {

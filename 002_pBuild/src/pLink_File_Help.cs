@@ -12,7 +12,7 @@ namespace pBuild.pLink
     /// param\pQuant.param and its results in result\*.spectra. A result line is tab-separated:
     /// Title, Charge, MH+, Sequence1, Modification1, Link_site1, Sequence2, Modification2,
     /// Link_site2, Label ("label|link", the link counted from 1 in the task's linkers), Score,
-    /// Q_value, Proteins; a line starting with "Title" is a header.
+    /// Q_value, Proteins (each AC followed by '/'); a line starting with "Title" is a header.
     /// </summary>
     public class File_Help
     {

@@ -61,6 +61,7 @@ namespace pBuild.pLink
             help.Switch_PSM_Help(shown.Spec, new List<Peptide>() { pep1, pep2 }, new List<double>(), new List<int>() { shown.Spec.Charge, shown.Spec.Charge });
             help.Pep1 = pep1;
             help.Pep2 = pep2;
+            help.set_link(pair, mainW.pLink_result);
             mainW.psm_help_2 = help;
             mainW.Dis_help = new Display_Help(help, mainW.Dis_help.ddh, mainW.Dis_help.ddhms1);
             Ms2_setting.redraw(mainW);

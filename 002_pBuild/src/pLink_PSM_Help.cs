@@ -9,9 +9,45 @@ namespace pBuild.pLink
     {
         public Peptide Pep1;
         public Peptide Pep2;
+        /// <summary>
+        /// The linked residue of Pep1 and of Pep2 (1-based) and the linker's mass (set_link).
+        /// </summary>
+        public int Link_site1;
+        public int Link_site2;
+        public double Link_mass;
 
         public PSM_Help_2(string HCD_ETD_Type) : base(HCD_ETD_Type)
         {
+        }
+
+        public void set_link(PSM psm, pLink_Result result)
+        {
+            Link_site1 = psm.Link_site1;
+            Link_site2 = psm.Link_site2;
+            Link_mass = link_mass(psm, result);
+        }
+
+        /// <summary>
+        /// The linker of psm: Pep_flag is "label|link", the link counted from 1 in the task's
+        /// linkers; a .plabel result has only Link_mass.
+        /// </summary>
+        internal static double link_mass(PSM psm, pLink_Result result)
+        {
+            string[] flags = psm.Pep_flag.Split('|');
+            int link = flags.Length > 1 ? int.Parse(flags[1]) - 1 : 0;
+            return link < result.Link_masses.Count ? result.Link_masses[link] : result.Link_mass;
+        }
+
+        /// <summary>
+        /// What the m/z of an ion of a peptide of length residues grows by when it holds the link
+        /// site: partner_mass (the other peptide and the linker) at the ion's charge. An N-terminal
+        /// fragment of length i holds sites 1..i, a C-terminal one sites length-i+1..length; 0
+        /// for an ion without the site.
+        /// </summary>
+        internal static double link_shift(Ion ion, int length, int site, double partner_mass)
+        {
+            bool linked = ion.N_term ? ion.Position >= site : ion.Position > length - site;
+            return linked ? partner_mass / ion.Charge : 0;
         }
 
         /// <summary>

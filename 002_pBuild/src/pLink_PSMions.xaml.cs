@@ -18,11 +18,7 @@ namespace pBuild.pLink
             int flag = int.Parse(psm.Pep_flag.Split('|')[0]);
             Peptide pep1 = get_peptide(psm.Sq, psm.Mod_sites, flag);
             Peptide pep2 = get_peptide(psm.Sq2, psm.Mod_sites2, flag);
-            // Pep_flag is "label|link", the link counted from 1 in the task's linkers; a .plabel
-            // result has only Link_mass.
-            string[] flags = psm.Pep_flag.Split('|');
-            int link = flags.Length > 1 ? int.Parse(flags[1]) - 1 : 0;
-            double link_mass = link < mainW.pLink_result.Link_masses.Count ? mainW.pLink_result.Link_masses[link] : mainW.pLink_result.Link_mass;
+            double link_mass = PSM_Help_2.link_mass(psm, mainW.pLink_result);
 
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("#" + psm.Title);
@@ -58,14 +54,11 @@ namespace pBuild.pLink
             sb.AppendLine(">" + pep.Sq + " (" + link_site + ")");
             foreach (PSM_Help.Ion ion in PSM_Help.get_ions(pep, pep.Tag_Flag, help.Spec.Charge, help.ion_types))
             {
-                // An N-terminal fragment of length i holds sites 1..i, a C-terminal one sites
-                // n-i+1..n. Each '+' of the name is one more charge.
-                bool linked = ion.N_term ? ion.Position >= link_site : ion.Position > n - link_site;
-                int charge = ion.Name.Length - ion.Name.TrimEnd('+').Length + 1;
-                double mz = linked ? ion.Mz + partner_mass / charge : ion.Mz;
+                double shift = PSM_Help_2.link_shift(ion, n, link_site, partner_mass);
+                double mz = ion.Mz + shift;
                 int index = help.match_peak(mz, mode);
                 ObservableCollection<PEAK> peaks = help.Spec.Peaks;
-                sb.AppendLine(ion.Name + (linked ? "*" : "") + "\t" + mz.ToString("F5") + "\t" + (index == -1 ? 0 : peaks[index].Mass).ToString("F5")
+                sb.AppendLine(ion.Name + (shift != 0 ? "*" : "") + "\t" + mz.ToString("F5") + "\t" + (index == -1 ? 0 : peaks[index].Mass).ToString("F5")
                     + "\t" + (index == -1 ? 0 : peaks[index].Intensity).ToString("F2"));
             }
         }

@@ -264,6 +264,7 @@ namespace pNovo3_Search
 			this.selectedFixMod.ItemsSource = itemsSource;
 			this.Modifications.ItemsSource = observableCollection2;
 			Modification item = Config_Helper.str_to_mod["Carbamidomethyl[C]"] as Modification;
+			this.selected_fixed_modifications.Clear();	//a reload after pConfig starts again from Carbamidomethyl[C] alone, as the Fixed list shows
 			this.selected_fixed_modifications.Add(item);
 		}
 

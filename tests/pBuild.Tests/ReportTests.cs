@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using pBuild;
 using pBuild.Report;
+using pBuild.Similarity;
 using Xunit;
 
 [Collection("Config_Help")]
@@ -40,5 +42,20 @@ public class ReportTests
             Assert.Equal("2", rows[1][16]);
         }
         File.Delete(file);
+    }
+
+    [Fact]
+    public void Ion_report_lists_every_ion_with_the_peak_it_matches_in_a_folder_it_makes()
+    {
+        Config_Help.mass_index[1, 'G' - 'A'] = 57.02146;
+        Config_Help.mass_index[1, 'K' - 'A'] = 128.09496;
+        PSM_Help psm_help = new PSM_Help("HCD");
+        psm_help.Switch_PSM_Help(new Spectra("R.1.1.2.0.dta", 2, 0, new ObservableCollection<PEAK> { new PEAK(147.1129, 40, 0, false) }, 1E6), new Peptide("GK") { Tag_Flag = 1 });
+        string file = Path.Combine(Path.GetTempPath(), "pBuild_ion_test", "ion.txt");
+
+        new Report_Ion(psm_help).write_file(file);
+
+        Assert.Equal(new[] { "#R.1.1.2.0.dta", "1\tb1\t58.02874\t0.00000\t0.00", "1\ty1\t147.11280\t147.11290\t40.00" }, File.ReadAllLines(file));
+        Directory.Delete(Path.GetDirectoryName(file), true);
     }
 }

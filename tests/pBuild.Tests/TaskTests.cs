@@ -162,7 +162,7 @@ public class TaskTests
         Assert.Equal("1|1", psm.Pep_flag);
         Assert.Equal(3, psm.Charge);
         Assert.Equal(45.2, psm.Score);
-        Assert.Equal("P1/P2", psm.AC);
+        Assert.Equal("P1/P2/", psm.AC);
         Assert.True(task.has_ratio);
         pBuild.pLink.File_Help.getPSM_Ratio(task.quantification_list_file, psms);
         Assert.Equal(1.5, psm.Ratio);
@@ -199,6 +199,26 @@ public class TaskTests
             File.WriteAllText(file, "/data/c.tsk\r\n");
             Assert.Equal("/data/c.tsk", File_Help.read_task_path_Process(file));
             Assert.Equal("", File_Help.read_task_path_Process(file));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void PFind_spectra_gives_a_PSM_per_full_line_after_the_header()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllLines(file, new string[] { "Title\tCharge", "short\tline",
+            "raw1.20.20.2.0.dta\t2\t1000.5\t0.004\t1E-05\tPEPMK\t1000.49\t0.01\t10\t1\t4,Oxidation[M]#0;\tN\tP1/P2/\tdecoy\t2|x" });
+        try
+        {
+            PSM psm = File_Help.readPSM_pFind(file).Single();
+            Assert.Equal(new object[] { 1, "raw1.20.20.2.0.dta", 2, 1000.5, 0.004, 1E-05, "PEPMK", 1000.49, 0.01, 10.0, 1, "4,Oxidation[M]#0;", 'N', "P1/P2/", false, "2" },
+                new object[] { psm.Id, psm.Title, psm.Charge, psm.Spectra_mass, psm.Q_value, psm.Score, psm.Sq, psm.Theory_sq_mass, psm.Delta_mass, psm.Delta_mass_PPM,
+                    psm.Missed_cleavage_number, psm.Mod_sites, psm.Specific_flag, psm.AC, psm.Is_target_flag, psm.Pep_flag });
+            Assert.Empty(File_Help.readPSM_pFind(file + ".none"));
         }
         finally
         {

@@ -94,6 +94,20 @@ public class pNovo3Tests : IDisposable
     }
 
     [Fact]
+    public void UpdateParamFile_LeavesTheTaskPBuildOpens_NamingTheOriginalInputs()
+    {
+        string param = Path.Combine(dir, "param");
+        Directory.CreateDirectory(param);
+        File.WriteAllText(Path.Combine(param, "pNovo0.param"), "activation_type=HCD\nspec_path1=0.mgf\netd_num=0\nresult_path=0.res\nC=C,Carbamidomethyl[C]\na=M,Oxidation[M]\n");
+
+        File_Helper.updateParamFile(param, new List<string> { "a.mgf", "b.mgf" }, new List<string>());
+
+        Assert.Equal(new[] { Config_Helper.TSK_CONTENT1, Config_Helper.TSK_CONTENT2 }, File.ReadAllLines(Path.Combine(dir, "pNovo.tsk")));
+        Assert.Equal(new[] { "spec_type=MGF", "spec_num=2", "spec_path1=a.mgf", "spec_path2=b.mgf", "etd_num=0",
+            "activation_type=HCD", "C=C,Carbamidomethyl[C]", "a=M,Oxidation[M]" }, File.ReadAllLines(Path.Combine(param, "pNovo.param")));
+    }
+
+    [Fact]
     public void IsSamePepCharge_NeedsOneChargeAMassWithin5ppmAndTheOtherTopCandidateToExplainTheSpectrum()
     {
         Spectrum s = Spec("PEPTK", 2);

@@ -187,8 +187,9 @@ namespace pNovo3_Search.Helper
 
         /// <summary>
         /// Copies the template, giving each "key=" line in values its value, then adds one line per
-        /// chosen modification: a fixed one on a residue is written as that residue
-        /// ("C=C,Carbamidomethyl[C]"), any other takes the next lower-case letter ("a=M,Oxidation[M]").
+        /// chosen modification: the variable ones take the lower-case letters a, b, ... in their
+        /// order ("a=M,Oxidation[M]"), a fixed one on a residue is written as that residue
+        /// ("C=C,Carbamidomethyl[C]") and a fixed terminal one takes the next letter.
         /// </summary>
         private static string write_param(string templatePath, string paramPath, Dictionary<string, string> values, MainWindow w)
         {
@@ -201,10 +202,12 @@ namespace pNovo3_Search.Helper
                 lines.Add(values.ContainsKey(key) ? key + "=" + values[key] : line);
             }
             char letter = 'a';
-            foreach (Modification mod in w.selected_fixed_modifications.Concat(w.selected_variable_modifications))
+            List<Modification> mods = w.selected_variable_modifications.Concat(w.selected_fixed_modifications).ToList();
+            for (int i = 0; i < mods.Count; ++i)
             {
+                Modification mod = mods[i];
                 char aa = mod.Name.Contains("-term") ? 'X' : mod.Name[mod.Name.Length - 2];
-                char key = (aa != 'X' && w.selected_fixed_modifications.Contains(mod)) ? aa : letter++;
+                char key = (aa != 'X' && i >= w.selected_variable_modifications.Count) ? aa : letter++;
                 lines.Add(key + "=" + aa + "," + mod.Name);
             }
             File.WriteAllLines(paramPath, lines);
