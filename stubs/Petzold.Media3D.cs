@@ -26,13 +26,6 @@ namespace Petzold.Media3D
             set { SetValue(ThicknessProperty, value); }
         }
 
-        private readonly EventHandler changed;
-
-        protected WireBase()
-        {
-            changed = (s, e) => Rebuild();
-        }
-
         protected static DependencyProperty Register(string name, Type type, Type owner, object default_value)
         {
             return DependencyProperty.Register(name, type, owner, new PropertyMetadata(default_value, OnChanged));
@@ -42,9 +35,14 @@ namespace Petzold.Media3D
         private static void OnChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             WireBase wire = (WireBase)d;
-            if (e.OldValue is Freezable old_value && !old_value.IsFrozen) old_value.Changed -= wire.changed;
-            if (e.NewValue is Freezable new_value && !new_value.IsFrozen) new_value.Changed += wire.changed;
+            if (e.OldValue is Freezable old_value && !old_value.IsFrozen) old_value.Changed -= wire.OnContentChanged;
+            if (e.NewValue is Freezable new_value && !new_value.IsFrozen) new_value.Changed += wire.OnContentChanged;
             wire.Rebuild();
+        }
+
+        private void OnContentChanged(object sender, EventArgs e)
+        {
+            Rebuild();
         }
 
         // End points of the segments, two by two.

@@ -5,19 +5,18 @@
 # output_dir: a header line and one row per spectrum file it was given.
 cfg=$1
 out=$(sed -n 's/^output_dir=//p' "$cfg" | tr -d '\r')
-awk -F= '/^spectrum_total=/ { n = $2; next } n > 0 { print substr($0, index($0, "=") + 1); n-- }' "$cfg" | tr -d '\r' > "$out/files.tmp"
-total=$(wc -l < "$out/files.tmp")
-for table in pGlycoDB-GP-FDR.txt pGlycoDB-GP-FDR-Pro.txt pGlycoDB-GP-FDR-Pro-Quant.txt; do
+total=$(sed -n 's/^spectrum_total=//p' "$cfg" | tr -d '\r')
+tables="pGlycoDB-GP-FDR.txt pGlycoDB-GP-FDR-Pro.txt pGlycoDB-GP-FDR-Pro-Quant.txt"
+for table in $tables; do
     printf 'RawName\tSpectrumFile\tTable\n' > "$out/$table"
 done
 i=0
-while read -r file; do
+awk -F= '/^spectrum_total=/ { n = $2; next } n > 0 { print substr($0, index($0, "=") + 1); n-- }' "$cfg" | tr -d '\r' | while read -r file; do
     i=$((i + 1))
     echo "[I.D.] <$(basename "$file")> $i/$total $((100 * i / total))%"
     sleep 0.2
-    for table in pGlycoDB-GP-FDR.txt pGlycoDB-GP-FDR-Pro.txt pGlycoDB-GP-FDR-Pro-Quant.txt; do
+    for table in $tables; do
         printf '%s\t%s\t%s\n' "$(basename "${file%.*}")" "$file" "$table" >> "$out/$table"
     done
-done < "$out/files.tmp"
-rm -f "$out/files.tmp"
+done
 echo "pGlyco finished $total spectrum files"

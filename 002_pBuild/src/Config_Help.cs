@@ -74,11 +74,7 @@ namespace pBuild
         /// </summary>
         public static double mod_mass(string mod_name)
         {
-            if (mod_hash[mod_name] == null)
-            {
-                return 0.0;
-            }
-            return (double)mod_hash[mod_name];
+            return (double)(mod_hash[mod_name] ?? 0.0);
         }
 
         /// <summary>
@@ -92,7 +88,7 @@ namespace pBuild
             {
                 int count = m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : 1;
                 string name = m.Groups[1].Value;
-                atoms[name] = (atoms.ContainsKey(name) ? atoms[name] : 0) + count;
+                atoms[name] = atoms.GetValueOrDefault(name) + count;
             }
             return atoms;
         }

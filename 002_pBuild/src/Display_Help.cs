@@ -372,20 +372,8 @@ namespace pBuild
             model.Axes.Add(band_axis("Header", 0.9, 1));
             model.Axes.Add(chrom_y);
 
-            index = -1;
-            pepmass = 0;
-            double tolerance = ms1.Pepmass_theory * 2E-05;
-            for (int i = 0; i < ms1.Peaks.Count; i++)
-            {
-                if (Math.Abs(ms1.Peaks[i].Mass - ms1.Pepmass_theory) <= tolerance && (index == -1 || ms1.Peaks[i].Intensity > ms1.Peaks[index].Intensity))
-                {
-                    index = i;
-                }
-            }
-            if (index != -1)
-            {
-                pepmass = ms1.Peaks[index].Mass;
-            }
+            index = PSM_Help.most_intense(ms1.Peaks, ms1.Pepmass_theory, ms1.Pepmass_theory * 2E-05);
+            pepmass = index == -1 ? 0 : ms1.Peaks[index].Mass;
             for (int i = 0; i < ms1.Peaks.Count; i++)
             {
                 if (ms1.Peaks[i].Mass < min || ms1.Peaks[i].Mass > max)
@@ -684,7 +672,7 @@ namespace pBuild
                 for (int i = 0; i < sq.Length; i++)
                 {
                     TextAnnotation letter = ladder_text(sq[i].ToString(), x0 + i * step, y, ddh.FontSize_SQ, OxyColors.Black, VerticalAlignment.Middle);
-                    if (ladder_peps[k].Mods != null && ladder_peps[k].Mods.Any(m => Math.Min(Math.Max(m.Index - 1, 0), sq.Length - 1) == i))
+                    if (ladder_peps[k].Mods != null && ladder_peps[k].Mods.Any(m => PSM_Help.residue_of(m, sq.Length) == i))
                     {
                         letter.TextColor = OxyColors.Purple;
                         letter.FontWeight = FontWeights.Bold;

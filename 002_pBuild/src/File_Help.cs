@@ -34,7 +34,7 @@ namespace pBuild
         {
             Config_Help.element_mass_hash.Clear();
             Config_Help.element_abundance_hash.Clear();
-            foreach (string[] key_value in read_ini(path))
+            foreach (string[] key_value in Task.read_key_values(path))
             {
                 string[] parts = key_value[1].Split(';');
                 Config_Help.element_mass_hash[key_value[0]] = parts[0].Split(',').Select(double.Parse).ToList();
@@ -48,25 +48,18 @@ namespace pBuild
         /// </summary>
         public static void read_AAINI(string path)
         {
-            for (int row = 0; row < Config_Help.aas.GetLength(0); row++)
-            {
-                for (int i = 0; i < 26; i++)
-                {
-                    Config_Help.aas[row, i] = null;
-                }
-            }
-            read_aa_row(path, 0);
-            read_aa_row(path, 1);
-            Config_Help.update_AA_Mass();
+            update_AA_Mass(new List<string> { path });
         }
 
         /// <summary>
-        /// The residues of label row i + 1 come from files[i]; files[0] also gives row 0.
+        /// The residues of label row i + 1 come from files[i]; files[0] also gives row 0. Rows no
+        /// file gives are cleared.
         /// </summary>
         public static void update_AA_Mass(List<string> files)
         {
-            read_AAINI(files[0]);
-            for (int i = 1; i < files.Count; i++)
+            Array.Clear(Config_Help.aas);
+            read_aa_row(files[0], 0);
+            for (int i = 0; i < files.Count; i++)
             {
                 read_aa_row(files[i], i + 1);
             }
@@ -75,7 +68,7 @@ namespace pBuild
 
         private static void read_aa_row(string path, int row)
         {
-            foreach (string[] key_value in read_ini(path))
+            foreach (string[] key_value in Task.read_key_values(path))
             {
                 Config_Help.aas[row, key_value[0][0] - 'A'] = key_value[1];
             }
@@ -93,7 +86,7 @@ namespace pBuild
                 Config_Help.mod_hash.Clear();
                 Config_Help.mod_composition_hash.Clear();
             }
-            foreach (string[] key_value in read_ini(path))
+            foreach (string[] key_value in Task.read_key_values(path))
             {
                 string[] items = key_value[1].Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
                 Config_Help.mod_hash[key_value[0]] = double.Parse(items[2]);
@@ -114,7 +107,7 @@ namespace pBuild
         /// </summary>
         public static string read_task_path_pfind_ini(string path)
         {
-            foreach (string[] key_value in read_ini(path))
+            foreach (string[] key_value in Task.read_key_values(path))
             {
                 if (key_value[0] == "task_path")
                 {
@@ -163,22 +156,6 @@ namespace pBuild
                     all_interv[index].Add(interv);
                 }
             }
-        }
-
-        /// <summary>
-        /// The key=value lines of an ini file, in order.
-        /// </summary>
-        private static List<string[]> read_ini(string path)
-        {
-            List<string[]> key_values = new List<string[]>();
-            foreach (string[] key_value in Task.read_key_values(path))
-            {
-                if (!key_value[0].StartsWith("#"))
-                {
-                    key_values.Add(key_value);
-                }
-            }
-            return key_values;
         }
         #endregion
 
@@ -351,7 +328,7 @@ namespace pBuild
             Directory.CreateDirectory(folder);
             string path = Path.Combine(folder, spec.Title + ".dta");
             StreamWriter sw = new StreamWriter(path);
-            sw.WriteLine((spec.Pepmass * spec.Charge - (spec.Charge - 1) * 1.00727647012).ToString("F5") + " " + spec.Charge);
+            sw.WriteLine((spec.Pepmass * spec.Charge - (spec.Charge - 1) * PSM_Help.Proton).ToString("F5") + " " + spec.Charge);
             for (int i = 0; i < spec.Peaks.Count; i++)
             {
                 sw.WriteLine(spec.Peaks[i].Mass.ToString("F5") + " " + (spec.Peaks[i].Intensity * spec.Max_inten_E / 100).ToString("F2"));
@@ -574,10 +551,7 @@ namespace pBuild
                 psm.Charge = int.Parse(items[2]);
                 psm.Score = double.Parse(items[4]);
                 psm.AA_Score = items.Length > 5 ? items[5] : "";
-                if (ppm_hash[items[0] + "\t" + items[1]] != null)
-                {
-                    psm.Delta_mass_PPM = (double)ppm_hash[items[0] + "\t" + items[1]];
-                }
+                psm.Delta_mass_PPM = (double)(ppm_hash[items[0] + "\t" + items[1]] ?? 0.0);
                 psms.Add(psm);
             }
             return psms;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
@@ -32,18 +33,8 @@ namespace pBuild
             }
             // psms holds every spectrum of the file; the filtered list is shown as display_psms,
             // so an empty title and charge show all spectra again.
-            ObservableCollection<PSM> temp_psms = new ObservableCollection<PSM>();
-            for (int i = 0; i < mainW.psms.Count; i++)
-            {
-                PSM psm = mainW.psms[i];
-                if (psm.Title.Contains(title_txt.Text) && (charge == 0 || psm.Charge == charge))
-                {
-                    temp_psms.Add(psm);
-                }
-            }
-            mainW.display_psms = temp_psms;
-            mainW.data.ItemsSource = mainW.display_psms;
-            mainW.display_size.Text = mainW.display_psms.Count.ToString();
+            mainW.display_psms = new ObservableCollection<PSM>(mainW.psms.Where(p => p.Title.Contains(title_txt.Text) && (charge == 0 || p.Charge == charge)));
+            mainW.initial_Peptide();
         }
 
         private void enter_keyDown(object sender, KeyEventArgs e)

@@ -217,7 +217,7 @@ namespace pBuild
         /// <summary>
         /// Shows display_psms in the PSM grid; after a reset (null) that is every PSM of psms.
         /// </summary>
-        private void initial_Peptide()
+        internal void initial_Peptide()
         {
             if (display_psms == null)
             {
@@ -355,8 +355,8 @@ namespace pBuild
         /// specificity shares, distinct sequences per length and per missed cleavages, the share
         /// of each raw file's MS2 scans identified, the modifications by PSM count (update_mod),
         /// the spectra by number of peptides (update_mix), and the ratio figures when the task has
-        /// ratios. The one caller passes "": nothing is read from a
-        /// file, everything is counted from the PSMs loaded.
+        /// ratios. Nothing is read from path (the one caller passes ""): everything is counted
+        /// from the PSMs loaded.
         /// </summary>
         private void read_summary_txt(string path)
         {
@@ -411,12 +411,7 @@ namespace pBuild
         /// </summary>
         private List<Scan_Raw> read_Scan_Mass_Error()
         {
-            List<Scan_Raw> scans = new List<Scan_Raw>();
-            for (int i = 0; i < title_hash.Count; i++)
-            {
-                scans.Add(new Scan_Raw());
-            }
-            return scans;
+            return Enumerable.Range(0, title_hash.Count).Select(i => new Scan_Raw()).ToList();
         }
 
         /// <summary>
@@ -528,36 +523,13 @@ namespace pBuild
                 Spectra spec = task_flag != "pLink" ? spectra[selected_psm.Id - 1]
                     : isnot_mgf ? get_spectra() : pLink_result.spectra[(int)pLink_result.title_index[selected_psm.Title]];
                 PSM_Help help = psm_help;
-                List<Peptide> peps = new List<Peptide>();
                 pLink.PSM link_psm = selected_psm as pLink.PSM;
                 if (link_psm != null)
-                {
-                    int label = int.Parse(link_psm.Pep_flag.Split('|')[0]);
-                    foreach (string[] sq_mods in new string[][] { new string[] { link_psm.Sq, link_psm.Mod_sites }, new string[] { link_psm.Sq2, link_psm.Mod_sites2 } })
-                    {
-                        Peptide pep = new Peptide(sq_mods[0]);
-                        double pep_mass = 0;
-                        pep.Mods = Modification.get_modSites(sq_mods[0], sq_mods[1], label, ref pep_mass);
-                        pep.Pepmass = pep_mass;
-                        pep.Tag_Flag = label;
-                        peps.Add(pep);
-                    }
-                    pLink.PSM_Help_2 help_2 = new pLink.PSM_Help_2(task == null ? "HCD" : task.HCD_ETD_Type);
-                    help_2.Pep1 = peps[0];
-                    help_2.Pep2 = peps[1];
-                    help_2.set_link(link_psm, pLink_result);
-                    // Matched with the tolerance and ion series set for psm_help (Ms2_setting).
-                    help_2.Ppm_mass_error = psm_help.Ppm_mass_error;
-                    help_2.Da_mass_error = psm_help.Da_mass_error;
-                    help_2.ion_types = psm_help.ion_types;
-                    help = help_2;
-                }
-                help.Switch_PSM_Help(spec, peps, new List<double>(), peps.Select(p => spec.Charge).ToList());
+                    help = link_help(link_psm, spec, psm_help);
+                else
+                    help.Switch_PSM_Help(spec, new List<Peptide>(), new List<double>(), new List<int>());
                 dis_help = new Display_Help(help, dis_help.ddh, dis_help.ddhms1);
-                Model2 = dis_help.display_ms2(Math.Max(peps.Count, 1));
-                MS2_Help ms2_help = new MS2_Help(Model2, dis_help, Ladder_Help.Scale_Width, Ladder_Help.Scale_Height, frame_right.ActualWidth, display_tab.ActualHeight, this);
-                Model2.Axes[1].AxisChanged += (s, er) => ms2_help.window_sizeChg_Or_ZoomPan();
-                ms2_help.window_sizeChg_Or_ZoomPan();
+                Ms2_setting.redraw(this);
             }
 
             selected_ms1 = null;
@@ -591,41 +563,59 @@ namespace pBuild
         }
 
         /// <summary>
+        /// The helper drawing the cross-linked pair psm on spec, its two peptides at the spectrum's
+        /// charge, matched with the tolerance and ion series of shown (set in Ms2_setting).
+        /// Throws on a sequence or modification list get_peptide cannot read.
+        /// </summary>
+        internal pLink.PSM_Help_2 link_help(pLink.PSM psm, Spectra spec, PSM_Help shown)
+        {
+            int label = int.Parse(psm.Pep_flag.Split('|')[0]);
+            List<Peptide> peps = new List<Peptide>() { pLink.PSMions.get_peptide(psm.Sq, psm.Mod_sites, label), pLink.PSMions.get_peptide(psm.Sq2, psm.Mod_sites2, label) };
+            // The activation type only picks the ion series, which are shown's.
+            pLink.PSM_Help_2 help = new pLink.PSM_Help_2("HCD");
+            help.Ppm_mass_error = shown.Ppm_mass_error;
+            help.Da_mass_error = shown.Da_mass_error;
+            help.ion_types = shown.ion_types;
+            help.Switch_PSM_Help(spec, peps, new List<double>(), new List<int>() { spec.Charge, spec.Charge });
+            help.Pep1 = peps[0];
+            help.Pep2 = peps[1];
+            help.set_link(psm, pLink_result);
+            return help;
+        }
+
+        /// <summary>
         /// Sorts the PSMs shown by the clicked column, alternating ascending and descending. The
         /// sorted list becomes display_psms, so the commands on the shown PSMs follow its order.
         /// </summary>
         private void SortHandler(object sender, DataGridSortingEventArgs e)
         {
-            ObservableCollection<PSM> shown = data.ItemsSource as ObservableCollection<PSM>;
-            PropertyInfo property = shown == null || shown.Count == 0 ? null : shown[0].GetType().GetProperty(e.Column.SortMemberPath);
-            if (property == null)
-            {
-                return;
-            }
-            e.Handled = true;
-            ListSortDirection direction = e.Column.SortDirection == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending;
-            display_psms = new ObservableCollection<PSM>(direction == ListSortDirection.Ascending
-                ? shown.OrderBy(p => property.GetValue(p)) : shown.OrderByDescending(p => property.GetValue(p)));
-            data.ItemsSource = display_psms;
-            e.Column.SortDirection = direction;
+            display_psms = sort_grid<PSM>(data, e) ?? display_psms;
+        }
+
+        private void SortHandler2(object sender, DataGridSortingEventArgs e)
+        {
+            sort_grid<Protein>(protein_data, e);
         }
 
         /// <summary>
-        /// Sorts the proteins shown by the clicked column, alternating ascending and descending.
+        /// Shows the items of grid sorted by the clicked column, alternating ascending and
+        /// descending, and gives them; null (the grid sorting itself) when there is nothing to sort.
         /// </summary>
-        private void SortHandler2(object sender, DataGridSortingEventArgs e)
+        private static ObservableCollection<T> sort_grid<T>(DataGrid grid, DataGridSortingEventArgs e)
         {
-            ObservableCollection<Protein> shown = protein_data.ItemsSource as ObservableCollection<Protein>;
-            PropertyInfo property = typeof(Protein).GetProperty(e.Column.SortMemberPath);
-            if (shown == null || property == null)
+            ObservableCollection<T> shown = grid.ItemsSource as ObservableCollection<T>;
+            PropertyInfo property = shown == null || shown.Count == 0 ? null : shown[0].GetType().GetProperty(e.Column.SortMemberPath);
+            if (property == null)
             {
-                return;
+                return null;
             }
             e.Handled = true;
             ListSortDirection direction = e.Column.SortDirection == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending;
-            protein_data.ItemsSource = new ObservableCollection<Protein>(direction == ListSortDirection.Ascending
+            ObservableCollection<T> sorted = new ObservableCollection<T>(direction == ListSortDirection.Ascending
                 ? shown.OrderBy(p => property.GetValue(p)) : shown.OrderByDescending(p => property.GetValue(p)));
+            grid.ItemsSource = sorted;
             e.Column.SortDirection = direction;
+            return sorted;
         }
     }
 }

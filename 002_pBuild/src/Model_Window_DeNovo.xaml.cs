@@ -60,12 +60,7 @@ namespace pBuild
             }
             // The peptide takes the label of the selected PSM ("label|link" for a cross-link).
             int flag = mainW.selected_psm == null ? 0 : int.Parse(mainW.selected_psm.Pep_flag.Split('|')[0]);
-            Peptide pep = new Peptide(sq);
-            double pepmass = 0;
-            pep.Mods = Modification.get_modSites(sq, "", flag, ref pepmass);
-            pep.Pepmass = pepmass;
-            pep.Tag_Flag = flag;
-            dis_help.Psm_help.Pep = pep;
+            dis_help.Psm_help.Pep = pLink.PSMions.get_peptide(sq, "", flag);
             show(dis_help.display_ms2(dis_help.Psm_help.Peptide_Number));
         }
 

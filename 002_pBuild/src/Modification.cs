@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace pBuild
 {
@@ -45,15 +46,7 @@ namespace pBuild
         public static ObservableCollection<Modification> get_modSites(string sq, string mod_sites, int flag, ref double mass)
         {
             ObservableCollection<Modification> mods = get_modSites(mod_sites);
-            mass = 18.0105647;
-            for (int i = 0; i < sq.Length; i++)
-            {
-                mass += Config_Help.mass_index[flag, sq[i] - 'A'];
-            }
-            for (int i = 0; i < mods.Count; i++)
-            {
-                mass += Config_Help.mod_mass(mods[i].Mod_name);
-            }
+            mass = PSM_Help.peptide_mass(new Peptide(sq) { Mods = mods }, flag);
             return mods;
         }
 
@@ -72,12 +65,7 @@ namespace pBuild
         /// </summary>
         public static void get_modSites_list(string mod_sites, ref List<int> mod_site)
         {
-            mod_site = new List<int>();
-            ObservableCollection<Modification> mods = get_modSites(mod_sites);
-            for (int i = 0; i < mods.Count; i++)
-            {
-                mod_site.Add(mods[i].Index);
-            }
+            mod_site = get_modSites(mod_sites).Select(m => m.Index).ToList();
         }
     }
 

@@ -36,11 +36,10 @@ namespace pBuild
         {
             is_preprocess = preprocess_cbx.IsChecked == true;
             int flag = int.Parse(psm.Pep_flag);
-            Peptide pep = new Peptide(sq_txt.Text.Trim().ToUpper());
-            double pepmass = 0;
+            Peptide pep;
             try
             {
-                pep.Mods = Modification.get_modSites(pep.Sq, mod_txt.Text, flag, ref pepmass);
+                pep = pLink.PSMions.get_peptide(sq_txt.Text.Trim().ToUpper(), mod_txt.Text, flag);
             }
             catch (Exception)
             {
@@ -48,8 +47,6 @@ namespace pBuild
                 MessageBox.Show("Please input a sequence of letters and modifications as \"site,name;\", for example \"2,Oxidation[M];\".");
                 return;
             }
-            pep.Pepmass = pepmass;
-            pep.Tag_Flag = flag;
 
             // A pFind spectrum is read again, so isotope removal can be undone; otherwise the
             // displayed one is copied, leaving the loaded spectrum as it was.

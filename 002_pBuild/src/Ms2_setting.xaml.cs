@@ -92,11 +92,9 @@ namespace pBuild
             }
             PlotModel model = dis_help.display_ms2(dis_help.Psm_help.Peptide_Number);
             mainW.Model2 = model;
-            model.Axes[1].AxisChanged += (s, er) =>
-            {
-                new MS2_Help(model, dis_help, Ladder_Help.Scale_Width, Ladder_Help.Scale_Height, mainW.frame_right.ActualWidth, mainW.display_tab.ActualHeight, mainW).window_sizeChg_Or_ZoomPan();
-            };
-            new MS2_Help(model, dis_help, Ladder_Help.Scale_Width, Ladder_Help.Scale_Height, mainW.frame_right.ActualWidth, mainW.display_tab.ActualHeight, mainW).window_sizeChg_Or_ZoomPan();
+            Action layout = () => new MS2_Help(model, dis_help, Ladder_Help.Scale_Width, Ladder_Help.Scale_Height, mainW.frame_right.ActualWidth, mainW.display_tab.ActualHeight, mainW).window_sizeChg_Or_ZoomPan();
+            model.Axes[1].AxisChanged += (s, er) => layout();
+            layout();
         }
 
         private void closed_event(object sender, EventArgs e)

@@ -73,7 +73,7 @@ namespace pBuild
             PSM psm = new PSM();
             psm.Title = spectra.Title;
             psm.Charge = spectra.Charge;
-            psm.Spectra_mass = spectra.Pepmass * spectra.Charge - (spectra.Charge - 1) * 1.00727647012;
+            psm.Spectra_mass = spectra.Pepmass * spectra.Charge - (spectra.Charge - 1) * PSM_Help.Proton;
             return psm;
         }
 

@@ -101,17 +101,8 @@ namespace pBuild
 
             // psms, the PSMs within the FDR, is left whole; the kept ones are shown as
             // display_psms.
-            ObservableCollection<PSM> temp_psms = new ObservableCollection<PSM>();
-            for (int i = 0; i < mainW.psms.Count; i++)
-            {
-                if (is_kept(mainW.psms[i], bean))
-                {
-                    temp_psms.Add(mainW.psms[i]);
-                }
-            }
-            mainW.display_psms = temp_psms;
-            mainW.data.ItemsSource = mainW.display_psms;
-            mainW.display_size.Text = mainW.display_psms.Count.ToString();
+            mainW.display_psms = new ObservableCollection<PSM>(mainW.psms.Where(p => is_kept(p, bean)));
+            mainW.initial_Peptide();
         }
 
         /// <summary>

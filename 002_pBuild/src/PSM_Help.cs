@@ -29,7 +29,7 @@ namespace pBuild
         /// List&lt;Peptide&gt;, ...).
         /// </summary>
         public int Mix_Flag = 0;
-        public int Peptide_Number = 1;
+        public int Peptide_Number { get { return Mix_Flag == 1 ? peps.Count : 1; } }
         internal List<Peptide> peps = new List<Peptide>();
         internal List<int> charges = new List<int>();
         /// <summary>
@@ -69,7 +69,6 @@ namespace pBuild
             Spec = spec;
             Pep = pep;
             Mix_Flag = 0;
-            Peptide_Number = 1;
         }
 
         /// <summary>
@@ -83,13 +82,11 @@ namespace pBuild
             peps = peptides;
             this.charges = charges;
             Mix_Flag = 1;
-            Peptide_Number = peptides.Count;
         }
 
         /// <summary>
         /// Residue masses of pep with label row flag of Config_Help.mass_index, its modifications
-        /// added on their sites (site 0, the N-terminus, on the first residue; site length+1, the
-        /// C-terminus, on the last).
+        /// added on their residues (residue_of).
         /// </summary>
         internal static double[] residue_masses(Peptide pep, int flag)
         {
@@ -103,11 +100,19 @@ namespace pBuild
             {
                 foreach (Modification mod in pep.Mods)
                 {
-                    int site = Math.Min(Math.Max(mod.Index - 1, 0), sq.Length - 1);
-                    masses[site] += Config_Help.mod_mass(mod.Mod_name);
+                    masses[residue_of(mod, sq.Length)] += Config_Help.mod_mass(mod.Mod_name);
                 }
             }
             return masses;
+        }
+
+        /// <summary>
+        /// Index of the residue mod sits on: site 0, the N-terminus, is the first residue; site
+        /// length+1, the C-terminus, the last.
+        /// </summary>
+        internal static int residue_of(Modification mod, int length)
+        {
+            return Math.Min(Math.Max(mod.Index - 1, 0), length - 1);
         }
 
         /// <summary>
@@ -178,11 +183,18 @@ namespace pBuild
         /// </summary>
         internal int match_peak(double mz, int mode)
         {
-            double tolerance = mode == 1 ? mz * Ppm_mass_error : Da_mass_error;
+            return most_intense(Spec.Peaks, mz, mode == 1 ? mz * Ppm_mass_error : Da_mass_error);
+        }
+
+        /// <summary>
+        /// Index of the most intense of peaks within tolerance of mz, or -1.
+        /// </summary>
+        internal static int most_intense(IList<PEAK> peaks, double mz, double tolerance)
+        {
             int index = -1;
-            for (int i = 0; i < Spec.Peaks.Count; i++)
+            for (int i = 0; i < peaks.Count; i++)
             {
-                if (Math.Abs(Spec.Peaks[i].Mass - mz) <= tolerance && (index == -1 || Spec.Peaks[i].Intensity > Spec.Peaks[index].Intensity))
+                if (Math.Abs(peaks[i].Mass - mz) <= tolerance && (index == -1 || peaks[i].Intensity > peaks[index].Intensity))
                 {
                     index = i;
                 }
@@ -201,11 +213,7 @@ namespace pBuild
         /// </summary>
         private double match_ratio(List<Peptide> peptides, List<int> pep_charges, int mode)
         {
-            double all = 0;
-            foreach (PEAK peak in Spec.Peaks)
-            {
-                all += peak.Intensity;
-            }
+            double all = Spec.Peaks.Sum(peak => peak.Intensity);
             if (all == 0)
             {
                 return 0;

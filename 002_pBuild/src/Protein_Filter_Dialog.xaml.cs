@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
@@ -30,14 +31,8 @@ namespace pBuild
             int min_count = int.Parse(psm_count_txt.Text);
             // A new collection is shown, so identification_proteins itself keeps every protein
             // and an empty AC with count 0 shows them all again.
-            ObservableCollection<Protein> proteins = new ObservableCollection<Protein>();
-            foreach (Protein protein in mainW.protein_panel.identification_proteins)
-            {
-                if (protein.AC.Contains(ac) && protein.psm_index.Count >= min_count)
-                {
-                    proteins.Add(protein);
-                }
-            }
+            ObservableCollection<Protein> proteins = new ObservableCollection<Protein>(
+                mainW.protein_panel.identification_proteins.Where(p => p.AC.Contains(ac) && p.psm_index.Count >= min_count));
             mainW.protein_data.ItemsSource = proteins;
             mainW.display_size.Text = proteins.Count.ToString();
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace pBuild
 {
@@ -67,15 +68,7 @@ namespace pBuild
                 }
                 interval_hash[key].psms_index.Add(protein.psm_index[i]);
             }
-            int covered_num = 0;
-            for (int j = 0; j < covered.Length; j++)
-            {
-                if (covered[j])
-                {
-                    covered_num++;
-                }
-            }
-            protein.Coverage = sq.Length == 0 ? 0 : covered_num * 1.0 / sq.Length;
+            protein.Coverage = sq.Length == 0 ? 0 : covered.Count(c => c) * 1.0 / sq.Length;
 
             whole.Sort((a, b) => a.Start != b.Start ? a.Start.CompareTo(b.Start) : b.End.CompareTo(a.End));
             List<int> layer_end = new List<int>();

@@ -67,22 +67,10 @@ namespace pBuild.Report
                 }
             }
 
-            List<string[]> psm_rows = new List<string[]>();
-            if (task_flag == "pNovo")
-            {
-                psm_rows.Add(PSM.ToHeaderNovo().Split('\t'));
-                psm_rows.AddRange(psms.Select(p => p.ToStringNovo().Split('\t')));
-            }
-            else if (task.has_ratio)
-            {
-                psm_rows.Add(PSM.ToHeaderWithRatio().Split('\t'));
-                psm_rows.AddRange(psms.Select(p => p.ToStringWithRatio().Split('\t')));
-            }
-            else
-            {
-                psm_rows.Add(PSM.ToHeaderNoRatio().Split('\t'));
-                psm_rows.AddRange(psms.Select(p => p.ToStringNoRatio().Split('\t')));
-            }
+            bool novo = task_flag == "pNovo";
+            string header = novo ? PSM.ToHeaderNovo() : task.has_ratio ? PSM.ToHeaderWithRatio() : PSM.ToHeaderNoRatio();
+            List<string[]> psm_rows = new List<string[]>() { header.Split('\t') };
+            psm_rows.AddRange(psms.Select(p => (novo ? p.ToStringNovo() : task.has_ratio ? p.ToStringWithRatio() : p.ToStringNoRatio()).Split('\t')));
 
             using (WordprocessingDocument doc = WordprocessingDocument.Create(file, WordprocessingDocumentType.Document))
             {

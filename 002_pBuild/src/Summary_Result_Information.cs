@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace pBuild
 {
@@ -32,7 +33,6 @@ namespace pBuild
             this.raw_rates = new List<PEAK_MS1>();
             this.mixed_spectra = new List<Mixed_Spectra>();
             this.modifications = new List<Identification_Modification>();
-            this.NaN_number = "";
         }
     }
 
@@ -75,22 +75,12 @@ namespace pBuild
 
         public List<double> get_target_da()
         {
-            List<double> da = new List<double>();
-            for (int i = 0; i < Target_MassError_Scores.Count; i++)
-            {
-                da.Add(Target_MassError_Scores[i].MassError_Da);
-            }
-            return da;
+            return Target_MassError_Scores.Select(s => s.MassError_Da).ToList();
         }
 
         public List<double> get_target_ppm()
         {
-            List<double> ppm = new List<double>();
-            for (int i = 0; i < Target_MassError_Scores.Count; i++)
-            {
-                ppm.Add(Target_MassError_Scores[i].MassError_PPM);
-            }
-            return ppm;
+            return Target_MassError_Scores.Select(s => s.MassError_PPM).ToList();
         }
     }
 

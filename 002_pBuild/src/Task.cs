@@ -193,7 +193,7 @@ namespace pBuild
         }
 
         /// <summary>
-        /// The key=value lines of a file, in order; other lines are skipped.
+        /// The key=value lines of a file, in order; other lines and '#' comments are skipped.
         /// </summary>
         public static List<string[]> read_key_values(string path)
         {
@@ -201,7 +201,7 @@ namespace pBuild
             foreach (string line in File.ReadLines(path))
             {
                 int index = line.IndexOf('=');
-                if (index > 0)
+                if (index > 0 && !line.TrimStart().StartsWith("#"))
                 {
                     key_values.Add(new string[] { line.Substring(0, index).Trim(), line.Substring(index + 1).Trim() });
                 }

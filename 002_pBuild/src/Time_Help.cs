@@ -18,8 +18,9 @@ namespace pBuild
         /// </summary>
         public bool is_OK()
         {
+            string[] lines = File.Exists(time_last_path) ? File.ReadAllLines(time_last_path) : new string[0];
             DateTime now = DateTime.Now;
-            return now <= read_date(0) && now >= read_date(1);
+            return now <= read_date(lines, 0) && now >= read_date(lines, 1);
         }
 
         public void update_time(DateTime now, string path)
@@ -29,9 +30,8 @@ namespace pBuild
             File.WriteAllLines(path, lines);
         }
 
-        private DateTime read_date(int index)
+        private static DateTime read_date(string[] lines, int index)
         {
-            string[] lines = File.Exists(time_last_path) ? File.ReadAllLines(time_last_path) : new string[0];
             DateTime date;
             if (lines.Length > index && DateTime.TryParseExact(lines[index].Trim(), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 return date;

@@ -34,10 +34,6 @@ namespace pBuild.pLink
         {
             foreach (string[] key_value in Task.read_key_values(path))
             {
-                if (key_value[0].StartsWith("#"))
-                {
-                    continue;
-                }
                 string[] items = key_value[1].Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
                 Config_Help.link_hash[key_value[0]] = double.Parse(items[0]);
                 Config_Help.link_composition_hash[key_value[0]] = items[1];
@@ -61,7 +57,7 @@ namespace pBuild.pLink
                 else if (key_value[0].StartsWith("spec_path"))
                 {
                     task.add_spectra_file(Path.Combine(task.folder_path, key_value[1]));
-                    string raw_name = (string)task.title_PF2_Path.Last().Key;
+                    string raw_name = Path.GetFileNameWithoutExtension(key_value[1]);
                     title_hash[raw_name] = Fids.Count;
                     Fids.Add(raw_name);
                 }

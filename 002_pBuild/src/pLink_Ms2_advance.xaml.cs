@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Windows;
 
 namespace pBuild.pLink
@@ -37,31 +36,19 @@ namespace pBuild.pLink
             pair.Mod_sites = mod1_txt.Text;
             pair.Sq2 = sq2_txt.Text.Trim().ToUpper();
             pair.Mod_sites2 = mod2_txt.Text;
-            int flag = int.Parse(psm.Pep_flag.Split('|')[0]);
-            Peptide pep1, pep2;
+            PSM_Help_2 help;
             try
             {
-                pep1 = PSMions.get_peptide(pair.Sq, pair.Mod_sites, flag);
-                pep2 = PSMions.get_peptide(pair.Sq2, pair.Mod_sites2, flag);
                 pair.Link_site1 = int.Parse(site1_txt.Text);
                 pair.Link_site2 = int.Parse(site2_txt.Text);
+                // Drawn as the main window draws a cross-linked PSM: both peptides on the spectrum.
+                help = mainW.link_help(pair, mainW.Dis_help.Psm_help.Spec, mainW.Dis_help.Psm_help);
             }
             catch (Exception)
             {
                 MessageBox.Show("Please input sequences of letters, modifications as \"site,name;\" and integer link sites.");
                 return;
             }
-
-            PSM_Help shown = mainW.Dis_help.Psm_help;
-            PSM_Help_2 help = new PSM_Help_2("HCD");
-            help.Ppm_mass_error = shown.Ppm_mass_error;
-            help.Da_mass_error = shown.Da_mass_error;
-            help.ion_types = shown.ion_types;
-            // Drawn as the main window draws a cross-linked PSM: both peptides on the spectrum.
-            help.Switch_PSM_Help(shown.Spec, new List<Peptide>() { pep1, pep2 }, new List<double>(), new List<int>() { shown.Spec.Charge, shown.Spec.Charge });
-            help.Pep1 = pep1;
-            help.Pep2 = pep2;
-            help.set_link(pair, mainW.pLink_result);
             mainW.psm_help_2 = help;
             mainW.Dis_help = new Display_Help(help, mainW.Dis_help.ddh, mainW.Dis_help.ddhms1);
             Ms2_setting.redraw(mainW);

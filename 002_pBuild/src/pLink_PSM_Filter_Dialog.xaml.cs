@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
@@ -24,14 +25,8 @@ namespace pBuild.pLink
             string title = title_txt.Text;
             string sq = sq_txt.Text;
             // pLink_result.psms keeps every PSM; empty texts show them all again.
-            ObservableCollection<PSM> temp_psms = new ObservableCollection<PSM>();
-            foreach (PSM psm in mainW.pLink_result.psms)
-            {
-                if (psm.Title.Contains(title) && (psm.Sq.Contains(sq) || psm.Sq2.Contains(sq)))
-                {
-                    temp_psms.Add(psm);
-                }
-            }
+            ObservableCollection<PSM> temp_psms = new ObservableCollection<PSM>(
+                mainW.pLink_result.psms.Cast<PSM>().Where(p => p.Title.Contains(title) && (p.Sq.Contains(sq) || p.Sq2.Contains(sq))));
             mainW.data.ItemsSource = temp_psms;
             mainW.display_size.Text = temp_psms.Count.ToString();
         }

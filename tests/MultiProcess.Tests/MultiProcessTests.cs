@@ -12,12 +12,7 @@ public class MultiProcessTests : IDisposable
 
     public void Dispose() => Directory.Delete(dir, true);
 
-    private static string Stub(string name)
-    {
-        string root = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(root, "stubs"))) root = Path.GetDirectoryName(root);
-        return Path.Combine(root, "stubs", name);
-    }
+    private static string Stub(string name) => Path.Combine(AppContext.BaseDirectory, name);
 
     private static Process Start(params string[] args)
     {

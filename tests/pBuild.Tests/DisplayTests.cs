@@ -11,13 +11,18 @@ using Xunit;
 [Collection("Config_Help")]
 public class DisplayTests
 {
-    [Fact]
-    public void Ms2_labels_the_peaks_matched_by_b_and_y_ions_and_marks_them_on_the_ladder()
+    // Residue masses of label row 1.
+    public DisplayTests()
     {
-        // Residue masses of label row 1; GAK at charge 2 gives b2 129.06585 and y1 147.11280.
         Config_Help.mass_index[1, 'G' - 'A'] = 57.02146;
         Config_Help.mass_index[1, 'A' - 'A'] = 71.03711;
         Config_Help.mass_index[1, 'K' - 'A'] = 128.09496;
+    }
+
+    [Fact]
+    public void Ms2_labels_the_peaks_matched_by_b_and_y_ions_and_marks_them_on_the_ladder()
+    {
+        // GAK at charge 2 gives b2 129.06585 and y1 147.11280.
         ObservableCollection<PEAK> peaks = new ObservableCollection<PEAK>
         {
             new PEAK(129.0659, 100, 0, false), new PEAK(147.1128, 50, 0, false), new PEAK(200.0, 80, 0, false),
@@ -44,9 +49,6 @@ public class DisplayTests
     [Fact]
     public void Ms2_of_a_cross_linked_pair_adds_the_partner_and_linker_to_the_ions_holding_the_link_site()
     {
-        Config_Help.mass_index[1, 'G' - 'A'] = 57.02146;
-        Config_Help.mass_index[1, 'A' - 'A'] = 71.03711;
-        Config_Help.mass_index[1, 'K' - 'A'] = 128.09496;
         // GK and AK linked K to K: y1 of GK holds the site and carries AK and the linker, b1 does not.
         double linker = 138.06808;
         double y1_linked = 128.09496 + 18.0105646863 + 1.00727647012 + (71.03711 + 128.09496 + 18.0105646863) + linker;

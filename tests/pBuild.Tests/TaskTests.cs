@@ -53,23 +53,14 @@ public class TaskTests
     }
 
     [Fact]
-    public void PFind_task_gives_paths_and_spectra_from_pf2_index()
+    public void PFind_task_gives_paths_and_scan_indexes()
     {
         string folder = Path.Combine(Path.GetTempPath(), "pbuild_task_" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(folder, "result"));
         Directory.CreateDirectory(Path.Combine(folder, "msdata"));
         File.WriteAllText(Path.Combine(folder, "t.tsk"), "pFind Task File\nactivation_type=HCD+ETD\nspec_path1=msdata/raw1.pf2\n");
         string pf2 = Path.Combine(folder, "msdata", "raw1.pf2");
-        BinaryWriter bw = new BinaryWriter(File.Create(pf2));
-        List<string> index = new List<string>();
-        foreach (int scan in new int[] { 10, 20 })
-        {
-            index.Add(scan + "\t" + bw.BaseStream.Position);
-            bw.Write(scan); bw.Write(1); bw.Write(100.0 + scan); bw.Write(50.0);
-            bw.Write(1); bw.Write(500.25); bw.Write(2);
-        }
-        bw.Close();
-        File.WriteAllLines(Path.Combine(folder, "msdata", "raw1.pf2idx"), index);
+        File.WriteAllLines(Path.Combine(folder, "msdata", "raw1.pf2idx"), new string[] { "10\t0", "20\t40" });
         File.WriteAllLines(Path.Combine(folder, "msdata", "raw1.pf1idx"), new string[] { "9\t0", "19\t64" });
         try
         {
@@ -82,13 +73,7 @@ public class TaskTests
             Assert.False(task.has_ratio);
             Assert.Equal("", task.quantification_file);
             Assert.Equal(new List<string> { Task.aa_ini_file }, task.all_aa_files);
-            Hashtable ms2 = File_Help.read_ms2_index(task.get_pf2Index_path("raw1"));
-            BinaryReader br = new BinaryReader(File.OpenRead(pf2));
-            br.BaseStream.Seek(Convert.ToInt64(ms2[20]), SeekOrigin.Begin);
-            Assert.Equal(20, br.ReadInt32());
-            Assert.Equal(1, br.ReadInt32());
-            Assert.Equal(120.0, br.ReadDouble());
-            br.Close();
+            Assert.Equal(40L, File_Help.read_ms2_index(task.get_pf2Index_path("raw1"))[20]);
             int min = int.MaxValue, max = int.MinValue;
             Assert.Equal(2, File_Help.read_ms1_index(task.get_pf1Index_path("raw1"), ref min, ref max).Count);
             Assert.Equal(9, min);

@@ -146,7 +146,7 @@ public class pNovo3Tests : IDisposable
     [Fact]
     public void LoadModification_FillsStrToModWithTheSameInstances()
     {
-        ObservableCollection<Modification> mods = File_Helper.load_Modification(Path.Combine(AppContext.BaseDirectory, "modification.ini"));
+        ObservableCollection<Modification> mods = File_Helper.load_Modification("modification.ini");
 
         Modification cam = mods.Single(m => m.Name == "Carbamidomethyl[C]");
         Assert.Same(cam, Config_Helper.str_to_mod["Carbamidomethyl[C]"]);

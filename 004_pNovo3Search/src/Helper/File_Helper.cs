@@ -265,16 +265,17 @@ namespace pNovo3_Search.Helper
             List<PSM_RT> sorted = psms.Where(p => p.spec != null && p.cands.Count > 0).ToList();
             Spectrum_MZ_Less mz_less = new Spectrum_MZ_Less();
             sorted.Sort((p1, p2) => mz_less.Compare(p1.spec, p2.spec));
+            Func<int, double> mz_z = k => sorted[k].spec.m_lfPrecursor * sorted[k].spec.m_nCharge;
             Dictionary<PSM_RT, List<string>> ranked = new Dictionary<PSM_RT, List<string>>();
             for (int i = 0; i < sorted.Count; ++i)
             {
                 List<SamePepCharge> cands = sorted[i].cands.Select(c => new SamePepCharge(c.sq, c.score, c.line)).ToList();
                 // Spectra sorted by m/z * charge; a window of 10 ppm holds every one within 5 ppm of mass.
-                double mass = sorted[i].spec.m_lfPrecursor * sorted[i].spec.m_nCharge;
+                double mass = mz_z(i);
                 int j = i;
-                while (j > 0 && mass - sorted[j - 1].spec.m_lfPrecursor * sorted[j - 1].spec.m_nCharge <= mass * 1e-5)
+                while (j > 0 && mass - mz_z(j - 1) <= mass * 1e-5)
                     --j;
-                for (; j < sorted.Count && sorted[j].spec.m_lfPrecursor * sorted[j].spec.m_nCharge - mass <= mass * 1e-5; ++j)
+                for (; j < sorted.Count && mz_z(j) - mass <= mass * 1e-5; ++j)
                 {
                     if (j == i || !PSM_RT.isSamePepCharge(sorted[i], sorted[j], fragTol, fragIsPPM, tool_helper))
                         continue;
