@@ -570,7 +570,7 @@ namespace pBuild
         internal pLink.PSM_Help_2 link_help(pLink.PSM psm, Spectra spec, PSM_Help shown)
         {
             int label = int.Parse(psm.Pep_flag.Split('|')[0]);
-            List<Peptide> peps = new List<Peptide>() { pLink.PSMions.get_peptide(psm.Sq, psm.Mod_sites, label), pLink.PSMions.get_peptide(psm.Sq2, psm.Mod_sites2, label) };
+            List<Peptide> peps = new List<Peptide>() { Peptide.get_peptide(psm.Sq, psm.Mod_sites, label), Peptide.get_peptide(psm.Sq2, psm.Mod_sites2, label) };
             // The activation type only picks the ion series, which are shown's.
             pLink.PSM_Help_2 help = new pLink.PSM_Help_2("HCD");
             help.Ppm_mass_error = shown.Ppm_mass_error;

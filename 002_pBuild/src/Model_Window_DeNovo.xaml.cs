@@ -60,7 +60,7 @@ namespace pBuild
             }
             // The peptide takes the label of the selected PSM ("label|link" for a cross-link).
             int flag = mainW.selected_psm == null ? 0 : int.Parse(mainW.selected_psm.Pep_flag.Split('|')[0]);
-            dis_help.Psm_help.Pep = pLink.PSMions.get_peptide(sq, "", flag);
+            dis_help.Psm_help.Pep = Peptide.get_peptide(sq, "", flag);
             show(dis_help.display_ms2(dis_help.Psm_help.Peptide_Number));
         }
 

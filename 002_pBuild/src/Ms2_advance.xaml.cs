@@ -39,7 +39,7 @@ namespace pBuild
             Peptide pep;
             try
             {
-                pep = pLink.PSMions.get_peptide(sq_txt.Text.Trim().ToUpper(), mod_txt.Text, flag);
+                pep = Peptide.get_peptide(sq_txt.Text.Trim().ToUpper(), mod_txt.Text, flag);
             }
             catch (Exception)
             {

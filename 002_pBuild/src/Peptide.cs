@@ -31,5 +31,18 @@ namespace pBuild
             this.Sq = sq;
             this.Mods = new ObservableCollection<Modification>();
         }
+
+        /// <summary>
+        /// Throws on a sequence with other characters than A-Z or a malformed modification list.
+        /// </summary>
+        internal static Peptide get_peptide(string sq, string mod_sites, int flag)
+        {
+            Peptide pep = new Peptide(sq);
+            double pepmass = 0;
+            pep.Mods = Modification.get_modSites(sq, mod_sites, flag, ref pepmass);
+            pep.Pepmass = pepmass;
+            pep.Tag_Flag = flag;
+            return pep;
+        }
     }
 }

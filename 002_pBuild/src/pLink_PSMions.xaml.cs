@@ -16,8 +16,8 @@ namespace pBuild.pLink
             InitializeComponent();
             PSM_Help shown = mainW.Dis_help.Psm_help;
             int flag = int.Parse(psm.Pep_flag.Split('|')[0]);
-            Peptide pep1 = get_peptide(psm.Sq, psm.Mod_sites, flag);
-            Peptide pep2 = get_peptide(psm.Sq2, psm.Mod_sites2, flag);
+            Peptide pep1 = Peptide.get_peptide(psm.Sq, psm.Mod_sites, flag);
+            Peptide pep2 = Peptide.get_peptide(psm.Sq2, psm.Mod_sites2, flag);
             double link_mass = PSM_Help_2.link_mass(psm, mainW.pLink_result);
 
             StringBuilder sb = new StringBuilder();
@@ -26,19 +26,6 @@ namespace pBuild.pLink
             write_ions(sb, shown, pep1, psm.Link_site1, PSM_Help.peptide_mass(pep2, flag) + link_mass);
             write_ions(sb, shown, pep2, psm.Link_site2, PSM_Help.peptide_mass(pep1, flag) + link_mass);
             ions_txt.Text = sb.ToString();
-        }
-
-        /// <summary>
-        /// Throws on a sequence with other characters than A-Z or a malformed modification list.
-        /// </summary>
-        internal static Peptide get_peptide(string sq, string mod_sites, int flag)
-        {
-            Peptide pep = new Peptide(sq);
-            double pepmass = 0;
-            pep.Mods = Modification.get_modSites(sq, mod_sites, flag, ref pepmass);
-            pep.Pepmass = pepmass;
-            pep.Tag_Flag = flag;
-            return pep;
         }
 
         /// <summary>
