@@ -16,18 +16,7 @@ namespace pBuild
             InitializeComponent();
             this.mainW = mainW;
             MS2_Quant_Help help = mainW.ms2_quant_help;
-            tolerance_unit_cbx.ItemsSource = new string[] { "ppm", "Da" };
-            // Ppm_mass_error is a fraction of the mass and 0 when the Da tolerance is in use.
-            if (help.Ppm_mass_error != 0)
-            {
-                tolerance_txt.Text = (help.Ppm_mass_error * 1E6).ToString();
-                tolerance_unit_cbx.SelectedIndex = 0;
-            }
-            else
-            {
-                tolerance_txt.Text = help.Da_mass_error.ToString();
-                tolerance_unit_cbx.SelectedIndex = 1;
-            }
+            Ms2_setting.show_tolerance(tolerance_txt, tolerance_unit_cbx, help.Ppm_mass_error, help.Da_mass_error);
             mz1_txt.Text = help.mz1.ToString();
             mz2_txt.Text = help.mz2.ToString();
             ion_type_txt.Text = Config_Help.MS2_Match_Ion_Type;

@@ -19,18 +19,7 @@ namespace pBuild
             InitializeComponent();
             this.mainW = mainW;
             PSM_Help help = mainW.Dis_help.Psm_help ?? mainW.psm_help;
-            tolerance_unit_cbx.ItemsSource = new string[] { "ppm", "Da" };
-            // Ppm_mass_error is a fraction of the mass and 0 when the Da tolerance is in use.
-            if (help.Ppm_mass_error != 0)
-            {
-                tolerance_txt.Text = (help.Ppm_mass_error * 1E6).ToString();
-                tolerance_unit_cbx.SelectedIndex = 0;
-            }
-            else
-            {
-                tolerance_txt.Text = help.Da_mass_error.ToString();
-                tolerance_unit_cbx.SelectedIndex = 1;
-            }
+            Ms2_setting.show_tolerance(tolerance_txt, tolerance_unit_cbx, help.Ppm_mass_error, help.Da_mass_error);
             foreach (CheckBox cbx in new CheckBox[] { a_cbx, b_cbx, c_cbx, y_cbx, z_cbx })
             {
                 cbx.IsChecked = help.ion_types.Contains((string)cbx.Content);
@@ -77,6 +66,17 @@ namespace pBuild
             mainW.Dis_help.ddh.FontSize_BY = font_by;
             mainW.Dis_help.ddh.FontSize_SQ = font_sq;
             redraw(mainW);
+        }
+
+        /// <summary>
+        /// Shows a tolerance kept as a fraction of the mass (ppm, 0 when the Da tolerance is in
+        /// use) or in Da.
+        /// </summary>
+        internal static void show_tolerance(TextBox txt, ComboBox unit, double ppm, double da)
+        {
+            unit.ItemsSource = new string[] { "ppm", "Da" };
+            txt.Text = ppm != 0 ? (ppm * 1E6).ToString() : da.ToString();
+            unit.SelectedIndex = ppm != 0 ? 0 : 1;
         }
 
         /// <summary>
