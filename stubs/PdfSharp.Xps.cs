@@ -1,4 +1,4 @@
-// Stand-in for PdfSharp.Xps (the XPS-to-PDF converter of PDFsharp 1.x, not served), with the two members
+// Stand-in for PdfSharp.Xps (the XPS-to-PDF converter of PDFsharp 1.x), with the two members
 // pBuild calls. The XPS package's pages are laid out and rendered by WPF at 192 dpi, and each page is
 // written as one image page of the same size to a PDF through PDFsharp 6; the converter that turns XPS
 // elements into PDF drawing operators is not rebuilt, so the PDF holds pictures of the pages.

@@ -1,4 +1,4 @@
-// Stand-in for Petzold.Media3D (not served): the wire visuals WireLine, WirePolyline and WireLines with
+// Stand-in for Petzold.Media3D: the wire visuals WireLine, WirePolyline and WireLines with
 // the properties pBuild sets. Each builds its segments as two crossed flat strips of its Color. The real
 // library keeps Thickness in screen pixels, which needs its renderer; here Thickness is a fixed width in
 // world units (Thickness / 20), about a pixel at the scale of pBuild's 3-D chromatogram.
@@ -73,7 +73,8 @@ namespace Petzold.Media3D
                     foreach (int k in new[] { 0, 1, 2, 0, 2, 3 }) mesh.TriangleIndices.Add(n + k);
                 }
             }
-            Material material = new DiffuseMaterial(new SolidColorBrush(Color));
+            // The colour is emitted over a black diffuse base, so the wire shows it whatever the light.
+            Material material = new MaterialGroup { Children = { new DiffuseMaterial(Brushes.Black), new EmissiveMaterial(new SolidColorBrush(Color)) } };
             Content = new GeometryModel3D(mesh, material) { BackMaterial = material };
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the 3DTools library (not served): MathUtils with the three members pBuild calls to
+// Stand-in for the 3DTools library: MathUtils with the three members pBuild calls to
 // project 3-D axis labels onto a canvas. Matrices use WPF's row-vector convention (p * M).
 using System;
 using System.Windows;

@@ -498,7 +498,7 @@ namespace pBuild
 
         #region pNovo
         /// <summary>
-        /// Reads the modification letters of pNovo.param (pnovo-task-contract): every line whose
+        /// Reads the modification letters of pNovo.param: every line whose
         /// key is one character, "a=M,Oxidation[M]", goes to Config_Help_pNovo.AA_Modification.
         /// </summary>
         public static void load_pNovo_param(string path)

@@ -859,7 +859,7 @@ namespace pBuild
                 XpsConverter.Convert(xpsm, fileName, 0);
                 if (is_open)
                 {
-                    System.Diagnostics.Process.Start(fileName);
+                    System.Diagnostics.Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true });
                 }
                 return fileName;
             }
@@ -921,7 +921,7 @@ namespace pBuild
                 // when the viewer reads it.
                 if (is_open_file)
                 {
-                    System.Diagnostics.Process.Start(fileName);
+                    System.Diagnostics.Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true });
                 }
                 return fileName;
             }

@@ -66,7 +66,7 @@ namespace pBuild
             isnot_mgf = true;
             selected_psm = null;
             display_psms = null;
-            protein_panel = null;
+            protein_panel = new Protein_Panel();
             update_windows();
             Cursor = Cursors.Wait;
             progressBar.Value = 0;
@@ -355,8 +355,9 @@ namespace pBuild
         /// specificity shares, distinct sequences per length and per missed cleavages, the share
         /// of each raw file's MS2 scans identified, the modifications by PSM count (update_mod),
         /// the spectra by number of peptides (update_mix), and the ratio figures when the task has
-        /// ratios. Nothing is read from path (the one caller passes ""): everything is counted
-        /// from the PSMs loaded.
+        /// ratios; the shares and ratio figures are shown under Result, and the key=value lines of
+        /// the task file under Parameters. Nothing is read from path (the callers pass ""): the
+        /// figures are counted from the PSMs loaded.
         /// </summary>
         private void read_summary_txt(string path)
         {
@@ -384,10 +385,20 @@ namespace pBuild
             update_mix(target_psms, ref mix_all, ref mix_nan);
             foreach (DictionaryEntry m in mix_all.Cast<DictionaryEntry>().OrderBy(m => (int)m.Key))
                 summary_result_information.mixed_spectra.Add(new Mixed_Spectra() { peptide_number = (int)m.Key, spectra_number = (int)m.Value });
+            summary_result_tb.Text = "Specific: " + summary_result_information.Specific.ToString("P2")
+                + "\nC-term specific: " + summary_result_information.C_term_specific.ToString("P2")
+                + "\nN-term specific: " + summary_result_information.N_term_specific.ToString("P2")
+                + "\nNon-specific: " + summary_result_information.Non_specific.ToString("P2");
             if (task.has_ratio)
             {
                 read_Summary_Quant(ref summary_result_information);
+                summary_result_tb.Text += "\nNaN: " + summary_result_information.NaN_number
+                    + "\nMean: " + summary_result_information.Mean.ToString("F3")
+                    + "\nMedian: " + summary_result_information.Median.ToString("F3")
+                    + "\nStandard deviation: " + summary_result_information.Standard_Deviation.ToString("F3");
             }
+            summary_param_information = new Summary_Param_Information() { Parameters = Task.read_key_values(Task.tsk_file(task.folder_path)) };
+            summary_param_tb.Text = string.Join("\n", summary_param_information.Parameters.Select(p => p[0] + " = " + p[1]));
         }
 
         /// <summary>

@@ -116,7 +116,7 @@ namespace pBuild
             output_name = output_name + result_file_name + get_time() + ".pdf";
             output_document.Save(output_name);
             //Shell Pdf 
-            Process.Start(output_name);
+            Process.Start(new ProcessStartInfo(output_name) { UseShellExecute = true });
         }
 
         private void protein_advanced_btn_clk(object sender, RoutedEventArgs e)

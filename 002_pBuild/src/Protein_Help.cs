@@ -11,8 +11,8 @@ namespace pBuild
         /// Cuts protein.SQ into fragments of alphabet_num residues and lays the protein's PSMs on
         /// them. A peptide is placed at its first match in SQ (I and L alike); PSMs with the same
         /// place, sequence and Mod_sites share one interval. Intervals are stacked in layers so
-        /// that none overlap within a layer, and an interval running over a fragment end is cut
-        /// into linked pieces on the same layer. Sets protein.Coverage and protein.modification.
+        /// that none overlap within a layer nor meet at a fragment end, and an interval running
+        /// over a fragment end is cut into linked pieces on the same layer. Sets protein.Coverage and protein.modification.
         /// </summary>
         public static List<Protein_Fragment> split(Protein protein, ObservableCollection<PSM> psms, int alphabet_num)
         {
@@ -74,7 +74,10 @@ namespace pBuild
             List<int> layer_end = new List<int>();
             for (int i = 0; i < whole.Count; i++)
             {
-                int layer = layer_end.FindIndex(e => e < whole[i].Start);
+                // A peptide starting a fragment keeps off a layer that ends just before it, so that
+                // the two are not taken for one peptide continued over the fragment end.
+                int gap = whole[i].Start % alphabet_num == 0 ? 1 : 0;
+                int layer = layer_end.FindIndex(e => e < whole[i].Start - gap);
                 if (layer == -1)
                 {
                     layer = layer_end.Count;

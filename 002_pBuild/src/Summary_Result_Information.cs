@@ -36,8 +36,12 @@ namespace pBuild
         }
     }
 
+    /// <summary>
+    /// The parameters of the summary tab: the key=value lines of the task file.
+    /// </summary>
     public class Summary_Param_Information
     {
+        public List<string[]> Parameters { get; set; }
     }
 
     public class Identification_Modification

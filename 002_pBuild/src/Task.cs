@@ -19,7 +19,7 @@ namespace pBuild
     ///   result\                    pFind.spectra, pQuant.qnt (quantification records),
     ///                              pQuant.list (ratios) and the pLink result files (*.spectra)
     ///   param\                     pNovo.param (pNovo3 Search), pLink.param and pQuant.param (pLink)
-    ///   result\pNovo.res, result\results.res   the pNovo results (pnovo-task-contract)
+    ///   result\pNovo.res, result\results.res   the pNovo results
     /// </summary>
     public class Task
     {
@@ -183,7 +183,7 @@ namespace pBuild
             pLink_result_path = folder_result_path;
         }
 
-        private static string tsk_file(string folder)
+        public static string tsk_file(string folder)
         {
             if (!Directory.Exists(folder))
             {

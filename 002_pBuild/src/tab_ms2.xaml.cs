@@ -178,7 +178,7 @@ namespace pBuild
             string new_file_path = folder + "\\" + get_time() + ".svg";
             convert_svg(pic_file_path, new_file_path);
             File.Delete(pic_file_path);
-            System.Diagnostics.Process.Start("iexplore.exe", new_file_path);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("iexplore.exe", new_file_path) { UseShellExecute = true });
         }
         /// <summary>
         /// Buttons copy the spectrum plots. Menu items or commands copy the summary charts, matched

@@ -52,5 +52,10 @@ public class ModelTests
         Assert.Equal((9, 0), (modified.modification[0].mod_site, modified.modification[0].mod_index));
         Assert.Empty(fragments[2].intervals[0].modification);
         Assert.Equal(("Phospho[K]", 1), (protein.modification[0].modification, protein.modification[0].mod_count));
+
+        // CDE ends a fragment and FGH starts the next: they are laid on different layers.
+        psms = new ObservableCollection<PSM> { new PSM { Sq = "CDE" }, new PSM { Sq = "FGH" } };
+        fragments = Protein_Help.split(new Protein { SQ = "ABCDEFGHK", psm_index = new List<int> { 0, 1 } }, psms, 5);
+        Assert.Equal((1, 2), (fragments[0].intervals[0].layer_number, fragments[1].intervals[0].layer_number));
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -57,5 +58,43 @@ public class ReportTests
 
         Assert.Equal(new[] { "#R.1.1.2.0.dta", "1\tb1\t58.02874\t0.00000\t0.00", "1\ty1\t147.11280\t147.11290\t40.00" }, File.ReadAllLines(file));
         Directory.Delete(Path.GetDirectoryName(file), true);
+    }
+
+    [Fact]
+    public void Psm_text_export_rows_line_up_with_their_header()
+    {
+        PSM psm = new PSM { Id = 3, Title = "R.1.1.2.0.dta", Sq = "PEPK", Spectra_mass = 500.123456, Is_target_flag = false, Ratio = 1.5 };
+
+        foreach ((string header, string row) in new[] { (PSM.ToHeaderNoRatio(), psm.ToStringNoRatio()), (PSM.ToHeaderWithRatio(), psm.ToStringWithRatio()),
+            (PSM.ToHeaderWithRatio2(), psm.ToStringWithRatio2()), (PSM.ToHeaderNovo(), psm.ToStringNovo()) })
+            Assert.Equal(header.Split('\t').Length, row.Split('\t').Length);
+        string[] columns = PSM.ToHeaderWithRatio().Split('\t'), values = psm.ToStringWithRatio().Split('\t');
+        Assert.Equal(("500.12346", "decoy", "1.5"), (values[Array.IndexOf(columns, "Spectrum_MH+")], values[Array.IndexOf(columns, "Target/Decoy")], values[Array.IndexOf(columns, "Ratio")]));
+    }
+
+    [Fact]
+    public void Protein_text_export_rows_line_up_with_their_header()
+    {
+        Protein protein = new Protein { ID = 1, AC = "P1", SQ = "MAPK", Ratio = 2, psm_index = new List<int> { 0, 4 } };
+
+        foreach ((string header, string row) in new[] { (Protein.ToHeaderNoRatio(), protein.ToStringNoRatio()),
+            (Protein.ToHeaderWithRatio(), protein.ToStringWithRatio()), (Protein.ToHeaderWithRatio2(), protein.ToStringWithRatio2()) })
+            Assert.Equal(header.Split('\t').Length, row.Split('\t').Length);
+        string[] columns = Protein.ToHeaderWithRatio().Split('\t'), values = protein.ToStringWithRatio().Split('\t');
+        Assert.Equal(("4", "2", "2", "Group"), (values[Array.IndexOf(columns, "SQ Length")], values[Array.IndexOf(columns, "PSM Count")],
+            values[Array.IndexOf(columns, "Ratio")], values[Array.IndexOf(columns, "Flag")]));
+    }
+
+    [Fact]
+    public void Dta_file_gives_the_MH_and_charge_then_the_peaks_at_absolute_intensity()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "pbuild_dta_" + Guid.NewGuid().ToString("N"));
+        Spectra spec = new Spectra("R.1.1.2.0.dta", 2, 250.5, new ObservableCollection<PEAK> { new PEAK(147.11, 50, 0, false) }, 2000);
+
+        string path = File_Help.write_dta_file(folder, spec);
+
+        // MH+ = 250.5 * 2 - one proton.
+        Assert.Equal(new[] { "499.99272 2", "147.11000 1000.00" }, File.ReadAllLines(path));
+        Directory.Delete(folder, true);
     }
 }

@@ -101,7 +101,7 @@ public class TaskTests
     }
 
     [Fact]
-    public void PNovo_task_folder_loads_as_the_contract_describes()
+    public void PNovo_task_folder_gives_its_spectra_modification_letters_and_results()
     {
         load_config();
         string folder = data("pnovo");

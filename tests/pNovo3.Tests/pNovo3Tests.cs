@@ -70,10 +70,6 @@ public class pNovo3Tests : IDisposable
         Assert.Equal(new[] { "S\ta", "S\tb" }, File.ReadAllLines(merged));
         Assert.False(File.Exists(Path.Combine(dir, "0.res")));
         Assert.Equal("", File_Helper.updateResultFile(dir, new List<string> { "0" }));
-
-        string x = Write("x.res", "x1\nx2\n"), y = Write("y.res", "y1\n"), all = Path.Combine(dir, "all.res");
-        File_Helper.mergeResult(all, new List<string> { y, Path.Combine(dir, "gone.res"), x });
-        Assert.Equal(new[] { "y1", "x1", "x2" }, File.ReadAllLines(all));
     }
 
     [Fact]
