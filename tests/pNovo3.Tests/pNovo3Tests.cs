@@ -149,5 +149,7 @@ public class pNovo3Tests : IDisposable
         Assert.Equal(mods.Count, Config_Helper.str_to_mod.Count);
         Assert.True(cam.Is_common);
         Assert.False(mods.Single(m => m.Name == "Methyl[K]").Is_common);
+        // A modification chosen before Configure reloads the file is found among the new instances.
+        Assert.Contains(cam, File_Helper.load_Modification("modification.ini"));
     }
 }

@@ -1,7 +1,7 @@
 namespace pNovo3_Search.Bean {
     /// <summary>
-    /// A modification of modification.ini. File_Helper.load_Modification keeps the same instance in
-    /// Config_Helper.str_to_mod, so the lists find it again by reference.
+    /// A modification of modification.ini. Two of the same Name are equal, so the lists find one
+    /// again after modification.ini is reloaded (Configure) into new instances.
     /// </summary>
     public class Modification {
         public string Name { get; set; }
@@ -9,6 +9,12 @@ namespace pNovo3_Search.Bean {
         public Modification(string name, bool is_common) {
             this.Name = name;
             this.Is_common = is_common;
+        }
+        public override bool Equals(object obj) {
+            return obj is Modification other && other.Name == this.Name;
+        }
+        public override int GetHashCode() {
+            return this.Name.GetHashCode();
         }
     }
 }

@@ -188,7 +188,8 @@ namespace pNovo3_Search.Helper
         /// <summary>
         /// Copies the template, giving each "key=" line in values its value, then adds one line per
         /// chosen modification: the variable ones take the lower-case letters a, b, ... in their
-        /// order ("a=M,Oxidation[M]"), a fixed one on a residue is written as that residue
+        /// order, Oxidation[M] first, as Analysis counts a as Oxidation[M] ("a=M,Oxidation[M]");
+        /// a fixed one on a residue is written as that residue
         /// ("C=C,Carbamidomethyl[C]") and a fixed terminal one takes the next letter.
         /// </summary>
         private static string write_param(string templatePath, string paramPath, Dictionary<string, string> values, MainWindow w)
@@ -202,7 +203,7 @@ namespace pNovo3_Search.Helper
                 lines.Add(values.ContainsKey(key) ? key + "=" + values[key] : line);
             }
             char letter = 'a';
-            List<Modification> mods = w.selected_variable_modifications.Concat(w.selected_fixed_modifications).ToList();
+            List<Modification> mods = w.selected_variable_modifications.OrderBy(m => m.Name != "Oxidation[M]").Concat(w.selected_fixed_modifications).ToList();
             for (int i = 0; i < mods.Count; ++i)
             {
                 Modification mod = mods[i];
