@@ -397,7 +397,7 @@ namespace pBuild
                     + "\nMedian: " + summary_result_information.Median.ToString("F3")
                     + "\nStandard deviation: " + summary_result_information.Standard_Deviation.ToString("F3");
             }
-            summary_param_information = new Summary_Param_Information() { Parameters = Task.read_key_values(Task.tsk_file(task.folder_path)) };
+            summary_param_information = new Summary_Param_Information() { Parameters = task.parameters };
             summary_param_tb.Text = string.Join("\n", summary_param_information.Parameters.Select(p => p[0] + " = " + p[1]));
         }
 

@@ -12,7 +12,8 @@ namespace pBuild
         /// them. A peptide is placed at its first match in SQ (I and L alike); PSMs with the same
         /// place, sequence and Mod_sites share one interval. Intervals are stacked in layers so
         /// that none overlap within a layer nor meet at a fragment end, and an interval running
-        /// over a fragment end is cut into linked pieces on the same layer. Sets protein.Coverage and protein.modification.
+        /// over a fragment end is cut into linked pieces on the same layer. Sets protein.Coverage
+        /// and protein.modification.
         /// </summary>
         public static List<Protein_Fragment> split(Protein protein, ObservableCollection<PSM> psms, int alphabet_num)
         {

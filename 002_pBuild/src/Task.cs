@@ -61,6 +61,10 @@ namespace pBuild
         /// Raw name (first field of a title) -> path of its spectra files without extension.
         /// </summary>
         public List<DictionaryEntry> title_PF2_Path = new List<DictionaryEntry>();
+        /// <summary>
+        /// The key=value lines of the .tsk, in order.
+        /// </summary>
+        public List<string[]> parameters = new List<string[]>();
 
         public Task()
         {
@@ -72,7 +76,8 @@ namespace pBuild
         public Task(string path, string flag)
         {
             set_paths(path);
-            foreach (string[] key_value in read_key_values(tsk_file(folder_path)))
+            parameters = read_key_values(tsk_file(folder_path));
+            foreach (string[] key_value in parameters)
             {
                 string value = key_value[1];
                 if (key_value[0] == "activation_type")
@@ -183,7 +188,7 @@ namespace pBuild
             pLink_result_path = folder_result_path;
         }
 
-        public static string tsk_file(string folder)
+        private static string tsk_file(string folder)
         {
             if (!Directory.Exists(folder))
             {
