@@ -191,7 +191,7 @@ namespace pGlycoMultiProcess
 
         /// <summary>
         /// Output is redirected so Run can relay it line by line; UseShellExecute must be false for
-        /// redirection to work.
+        /// redirection to work. Error output goes straight to this console, so no unread pipe fills.
         /// </summary>
         public void RunOneProcess(Process process_, string exe_path, string arguments)
         {
@@ -201,7 +201,7 @@ namespace pGlycoMultiProcess
             process_.StartInfo.UseShellExecute = false;
             process_.StartInfo.CreateNoWindow = true;
             process_.StartInfo.RedirectStandardOutput = true;
-            process_.StartInfo.RedirectStandardError = true;
+            process_.StartInfo.RedirectStandardError = false;
             process_.Start();
         }
 
@@ -241,7 +241,12 @@ namespace pGlycoMultiProcess
                     }
                     else
                     {
-                        //replenish the process
+                        //print the lines still buffered, then replenish the process
+                        string line;
+                        while ((line = _process_list[i].StandardOutput.ReadLine()) != null)
+                        {
+                            _print_process(line, i);
+                        }
                         if (StartNewJob(_process_list[i]))
                         {
                             is_all_process_finished = false;

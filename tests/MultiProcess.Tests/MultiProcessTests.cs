@@ -84,12 +84,33 @@ public class MultiProcessTests : IDisposable
         Assert.Contains("No DataPrepareCreator for type 'pFind'", output);
     }
 
+    private string Worker(string script)
+    {
+        string worker = Path.Combine(dir, "worker.sh");
+        File.WriteAllText(worker, "#!/bin/sh\n" + script + "\n");
+        File.SetUnixFileMode(worker, (UnixFileMode)0b111_101_101);
+        return worker;
+    }
+
+    [Fact]
+    public void AWorkersErrorTextAndLastLinesAreShownWithoutAHang()
+    {
+        string worker = Worker("head -c 100000 /dev/zero | tr '\\0' e >&2\necho one\necho two\necho last");
+        using Process p = Start("pGlyco", "1", worker, PGlycoCfg(1, Path.Combine(dir, "out")));
+        var output = p.StandardOutput.ReadToEndAsync();
+        var error = p.StandardError.ReadToEndAsync();
+        bool exited = p.WaitForExit(10000);
+        if (!exited) p.Kill(true);
+
+        Assert.True(exited);
+        Assert.Contains("Process 1: last", output.Result);
+        Assert.Contains(new string('e', 100000), error.Result);
+    }
+
     [Fact]
     public void Interrupt_EndsTheWorkersAndExitsWithMinusOne()
     {
-        string worker = Path.Combine(dir, "worker.sh");
-        File.WriteAllText(worker, "#!/bin/sh\necho $$ > \"$(dirname \"$1\")/pid\"\necho started\nexec sleep 60\n");
-        File.SetUnixFileMode(worker, (UnixFileMode)0b111_101_101);
+        string worker = Worker("echo $$ > \"$(dirname \"$1\")/pid\"\necho started\nexec sleep 60");
         string cfg = PGlycoCfg(2, Path.Combine(dir, "out"));
         using Process p = Start("pGlyco", "2", worker, cfg);
         string[] pids = Enumerable.Range(1, 2).Select(i => Path.Combine(dir, "out", "process" + i, "pid")).ToArray();
