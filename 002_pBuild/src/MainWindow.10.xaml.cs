@@ -374,14 +374,14 @@ namespace pBuild
                 // Walks back from the scan before this MS2 scan to the nearest scan number present
                 // in the MS1 index, which is the MS1 survey scan preceding it.
                 int ms1_scan = scanno - 1;
-                while (ms1_scan_hash[(int)title_hash[basicTitle]][ms1_scan] == null)
+                while (ms1_scan_hash[j][ms1_scan] == null)
                 {
                     ms1_scan--;
                 }
                 double intensity = 0.0;
                 ms1_peaks = new ObservableCollection<PEAK>();
                 string ms1_File = task.get_pf1_path(basicTitle);
-                read_peaks(ms1_File, ms1_scan_hash[(int)title_hash[basicTitle]], ms1_scan, 0, ref ms1_peaks, ref intensity);
+                read_peaks(ms1_File, ms1_scan_hash[j], ms1_scan, 0, ref ms1_peaks, ref intensity);
                 ms1_precursor = intensity;
 
             }
@@ -566,6 +566,11 @@ namespace pBuild
         }
         private void show_twoPsm_clk(object sender, RoutedEventArgs e)
         {
+            if (data.SelectedItems.Count < 2)
+            {
+                System.Windows.MessageBox.Show(Message_Help.NULL_SELECT_PSM);
+                return;
+            }
             show_twoPsm(data.SelectedItems[0] as PSM, data.SelectedItems[1] as PSM);
         }
 

@@ -40,12 +40,12 @@ namespace pBuild
             {
                 return 0.0;
             }
-            FileStream fs = new FileStream(path, FileMode.Open);
+            using FileStream fs = new FileStream(path, FileMode.Open);
             if (fs == null)
             {
                 return 0.0;
             }
-            BinaryReader br = new BinaryReader(fs);
+            using BinaryReader br = new BinaryReader(fs);
             // A scan absent from scan_hash gives null, which converts to offset 0.
             long pos = Convert.ToInt64(scan_hash[scan_num]);
             fs.Seek(pos, SeekOrigin.Begin);
@@ -234,6 +234,7 @@ namespace pBuild
             double pepmass_theory = 0;
             pep.Mods = Modification.get_modSites(psm.Sq, psm.Mod_sites, int.Parse(psm.Pep_flag), ref pepmass_theory);
             pep.Pepmass = pepmass_theory;
+            pep.Tag_Flag = int.Parse(psm.Pep_flag);
             spec = new Spectra(title, charge, pep_mass, spec_peaks, max_intensity);
         }
         #endregion

@@ -138,7 +138,7 @@ namespace pBuild
                 for (int j = 0; j < mass_error_raw_obj.Target_MassError_Scores.Count; j++)
                 {
                     x_score_target.Add(mass_error_raw_obj.Target_MassError_Scores[j].Score);
-                    if (score_max < mass_error_raw_obj.Target_MassError_Scores[j].Score)
+                    if (score_max < mass_error_raw_obj.Target_MassError_Scores[j].Score && !double.IsInfinity(mass_error_raw_obj.Target_MassError_Scores[j].Score))
                     {
                         score_max = mass_error_raw_obj.Target_MassError_Scores[j].Score;
                     }
@@ -146,14 +146,15 @@ namespace pBuild
                 for (int j = 0; j < mass_error_raw_obj.Decoy_MassError_Scores.Count; j++)
                 {
                     x_score_decoy.Add(mass_error_raw_obj.Decoy_MassError_Scores[j].Score);
-                    if (score_max < mass_error_raw_obj.Decoy_MassError_Scores[j].Score)
+                    if (score_max < mass_error_raw_obj.Decoy_MassError_Scores[j].Score && !double.IsInfinity(mass_error_raw_obj.Decoy_MassError_Scores[j].Score))
                     {
                         score_max = mass_error_raw_obj.Decoy_MassError_Scores[j].Score;
                     }
                 }
             }
             // Spreads the range 0..score_max over 50 grid points, 49 intervals. For example,
-            // score_max 9.8 gives an interval of 0.2.
+            // score_max 9.8 gives an interval of 0.2. An infinite score (a raw score of 0) does not
+            // widen the range, and falls past the last grid point below.
             double score_interval = score_max / (50 - 1);
             List<double> score_x = new List<double>();
             List<int> n_target_spectra = new List<int>();
@@ -242,12 +243,11 @@ namespace pBuild
             dis_help = new Display_Help(summary_result_information.raw_rates, this);
             Model_RawRate = dis_help.display_raw_rate();
             // With ten or more raw files the raw-rate chart takes both columns, and the
-            // quantification chart moves down one row into column 0. This shift is applied again
-            // on each call.
+            // quantification chart moves to the row below it, into column 0.
             if (summary_result_information.raw_rates.Count >= 10)
             {
                 summary_raw_rate_grid.SetValue(Grid.ColumnSpanProperty, 2);
-                summary_quantification_grid.SetValue(Grid.RowProperty, (int)summary_quantification_grid.GetValue(Grid.RowProperty) + 1);
+                summary_quantification_grid.SetValue(Grid.RowProperty, (int)summary_raw_rate_grid.GetValue(Grid.RowProperty) + 1);
                 summary_quantification_grid.SetValue(Grid.ColumnProperty, 0);
             }
             #endregion
@@ -377,6 +377,7 @@ namespace pBuild
                         }
                         catch (System.Exception ex)
                         {
+                            filter_btn.IsEnabled = true;
                             MessageBox.Show(Message_Help.FDR_BE_NUMBER + "\r\n" + ex.ToString());
                         }
                     }
@@ -408,6 +409,7 @@ namespace pBuild
                     }
                     catch (System.Exception ex)
                     {
+                        filter_btn.IsEnabled = true;
                         MessageBox.Show(Message_Help.FDR_BE_NUMBER + "\r\n" + ex.ToString());
                     }
                 }
@@ -469,8 +471,9 @@ namespace pBuild
                     backgroudWorker_cand_flag = true;
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                MessageBox.Show(ex.ToString());
                 return;
             }
         }
@@ -496,6 +499,11 @@ namespace pBuild
                     log2_ratio.Add(Math.Log10(psms[i].Ratio) / Math.Log10(2));
                 }
             }
+            // With no target PSM left there is nothing to summarise, as with no PSM at all.
+            if (log2_ratio.Count == 0)
+            {
+                return;
+            }
             log2_ratio.Sort();
             int start_position = 0;
             // Trims ratios at or below log2(0.001) ≈ -9.97 from the bottom of the sorted list. The
@@ -519,8 +527,8 @@ namespace pBuild
             {
                 mean += log2_ratio[i];
             }
-            // If every ratio is trimmed, end_position - start_position + 1 is 0, the mean becomes
-            // NaN, and the Median lookup below indexes the list out of range.
+            // If every ratio is trimmed, end_position - start_position + 1 is 0 and the mean becomes
+            // NaN.
             mean /= (end_position - start_position + 1);
             summary_result_information.Mean = Math.Pow(2, mean);
             // The median is read from the middle of the kept slice only, so it relies on the Sort

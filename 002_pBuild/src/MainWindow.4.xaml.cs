@@ -48,7 +48,7 @@ namespace pBuild
                     {
                         MessageBox.Show(Message_Help.NO_DATA);
                         IsInnerChange = true;
-                        display_tab.SelectedIndex = 0;
+                        display_tab.SelectedIndex = 1;
                         return;
                     }
                     if (selected_ms1 == null || selected_psm == null)
@@ -154,7 +154,7 @@ namespace pBuild
                     {
                         MessageBox.Show(Message_Help.NO_DATA);
                         IsInnerChange = true;
-                        display_tab.SelectedIndex = 2;
+                        display_tab.SelectedIndex = 1;
                         return;
                     }
 

@@ -488,8 +488,8 @@ namespace pBuild
 
                 int peak_index = 0;
                 // If nothing is within 0.1, real_mz is 0 and peak_index stays 0. The ppm value is
-                // then meaningless and the label refers to series 0, but it is only shown when
-                // is_display is set.
+                // then meaningless and the label refers to series 0 (or sits at 95 when no peak is in
+                // view), but it is only shown when is_display is set.
                 double real_mz = this.get_nearest(in_mz, ref peak_index);
 
 
@@ -500,11 +500,11 @@ namespace pBuild
                 TextAnnotation delta_masserror = new OxyPlot.Annotations.TextAnnotation();
                 delta_masserror.Text = delta_mass.ToString("F2") + "ppm";
 
-                LineSeries real_series = Model1.Series[peak_index] as LineSeries;
+                LineSeries real_series = Model1.Series.Count > peak_index ? Model1.Series[peak_index] as LineSeries : null;
                 // The label is placed 10 percent above the peak and capped at 95, so it stays
                 // inside the 0–100 intensity axis.
-                double real_Y = (real_series.Points[1].Y) + 10;
-                if (real_series.Points[1].Y + 10 >= 95)
+                double real_Y = real_series == null ? 95 : (real_series.Points[1].Y) + 10;
+                if (real_Y >= 95)
                 {
                     real_Y = 95;
                 }
@@ -701,13 +701,7 @@ namespace pBuild
         {
             try
             {
-                string CurrentDateTime = "";
-                // The timer callback runs at the earliest one second later, after the method has
-                // already returned, so this returns the empty string.
-                new DispatcherTimer(new TimeSpan(0, 0, 1), DispatcherPriority.Normal, delegate
-                {
-                    CurrentDateTime = DateTime.Now.ToString("HH:mm:ss");
-                }, this.Dispatcher);
+                string CurrentDateTime = DateTime.Now.ToString("HH:mm:ss");
                 return CurrentDateTime;
             }
             catch
@@ -726,7 +720,11 @@ namespace pBuild
             if (sender is Button)
             {
                 Button btn = sender as Button;
-                if (btn == export_ms2_pdf_btn)
+                if ((btn == export_ms2_pdf_btn || btn == export_ms1_pdf_btn) && selected_psm == null)
+                {
+                    MessageBox.Show(Message_Help.MODEL_OPEN_WRONG);
+                }
+                else if (btn == export_ms2_pdf_btn)
                 {
                     export_PDF(selected_psm.Title + "_" + cur_time + ".pdf", Model2);
                 }

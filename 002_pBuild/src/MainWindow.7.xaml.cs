@@ -598,6 +598,9 @@ namespace pBuild
                 }
                 if (e.Error != null)
                 {
+                    MessageBox.Show(e.Error.ToString());
+                    Cursor = null;
+                    progressBar.Visibility = System.Windows.Visibility.Hidden;
                 }
                 else
                 {

@@ -166,15 +166,15 @@ namespace pBuild
 		}
 		private void mod_ana_clk(object sender, RoutedEventArgs e)
         {
-			StreamWriter sw1 = new StreamWriter("Statistical_modification.txt");
-			StreamWriter sw2 = new StreamWriter("Statistical_modificatin2.txt");
-			StreamWriter sw3 = new StreamWriter("Statistical_specific.txt");
-			StreamWriter sw4 = new StreamWriter("Statistical_masserror.txt");
-			StreamWriter sw5 = new StreamWriter("Statistical_all.txt");
-			StreamWriter sw6 = new StreamWriter("Statistical_low_high.txt");
-			StreamWriter sw7 = new StreamWriter("Statistical_raw.txt");
-			StreamWriter sw8 = new StreamWriter("Statistical_score.txt");
-			StreamWriter sw9 = new StreamWriter("Statistical_missing_enzyme.txt");
+			using StreamWriter sw1 = new StreamWriter("Statistical_modification.txt");
+			using StreamWriter sw2 = new StreamWriter("Statistical_modificatin2.txt");
+			using StreamWriter sw3 = new StreamWriter("Statistical_specific.txt");
+			using StreamWriter sw4 = new StreamWriter("Statistical_masserror.txt");
+			using StreamWriter sw5 = new StreamWriter("Statistical_all.txt");
+			using StreamWriter sw6 = new StreamWriter("Statistical_low_high.txt");
+			using StreamWriter sw7 = new StreamWriter("Statistical_raw.txt");
+			using StreamWriter sw8 = new StreamWriter("Statistical_score.txt");
+			using StreamWriter sw9 = new StreamWriter("Statistical_missing_enzyme.txt");
 
 			List<Identification_Modification> li_mod = this.summary_result_information.modifications;
 			List<int> list1 = new List<int>();
@@ -209,8 +209,8 @@ namespace pBuild
 			}
 
 			Display_Help display_help = new Display_Help();
-			// A non-integer count ends the handler here. The modification report loop above has
-			// already run by then.
+			// A non-integer count ends the handler here, after the modification report loop; the
+			// writers are closed on the way out.
 			if (!Config_Help.IsIntegerAllowed(this.mod_number_tb.Text))
 			{
 				return;
@@ -481,12 +481,10 @@ namespace pBuild
 
         private void ana_clk(object sender, RoutedEventArgs e)
         { 
-			StreamReader sr = new StreamReader("ppm_nan.txt");
-			// OpenOrCreate does not truncate the file. If an existing file is longer than the new
-			// output, its old tail remains after the new lines.
-			FileStream fs1 = new FileStream("ppm_nan2.txt", FileMode.OpenOrCreate);
+			using StreamReader sr = new StreamReader("ppm_nan.txt");
+			using FileStream fs1 = new FileStream("ppm_nan2.txt", FileMode.Create);
 			// Output uses the system's default ANSI encoding rather than UTF-8.
-			StreamWriter sw = new StreamWriter(fs1, System.Text.Encoding.Default);
+			using StreamWriter sw = new StreamWriter(fs1, System.Text.Encoding.Default);
 			while (!sr.EndOfStream)
             {
 				string line = sr.ReadLine();

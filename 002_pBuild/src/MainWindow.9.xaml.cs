@@ -422,7 +422,7 @@ namespace pBuild
     /// </summary>
     public void ms2_quant()
       {
-      StreamWriter sw = new StreamWriter("quant.txt");
+      using StreamWriter sw = new StreamWriter("quant.txt");
 
       // The spectrum is read here and read again inside get_pair. This copy is used only for
       // Max_inten_E scaling.
@@ -574,7 +574,7 @@ namespace pBuild
     public void ms2_quant2()
       {
       // Writes ok.txt in the working directory, one line per PSM, including PSMs with no ratios.
-      StreamWriter sw = new StreamWriter("ok.txt");
+      using StreamWriter sw = new StreamWriter("ok.txt");
 
       for (int i = 0; i < display_psms.Count; i++)
         {
@@ -1064,6 +1064,8 @@ namespace pBuild
         // First() throws if the parameter file lists no link names.
         pLink_result.Link_Name = link_names.First();
 
+        // The masses of an earlier task are dropped, so they line up with link_names.
+        pLink_result.Link_masses.Clear();
         for (int i = 0; i < link_names.Count; i++)
           {
           string link_name = link_names[i];

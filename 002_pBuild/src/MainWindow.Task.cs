@@ -451,7 +451,7 @@ namespace pBuild
             {
                 return 0.0;
             }
-            BinaryReader br = new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read));
+            using BinaryReader br = new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read));
             br.BaseStream.Seek(Convert.ToInt64(scan_hash[scan_num]), SeekOrigin.Begin);
             br.ReadInt32();
             int n = br.ReadInt32();

@@ -10,9 +10,9 @@ namespace pBuild
     {
         /// <summary>
         /// Index 0 is never written. b-ion features use 1..193 and y-ion features use 194..386, in
-        /// 19-wide residue blocks starting at offset 4.
+        /// 19-wide residue blocks starting at offset 4; flag 1 puts them at 387..579 and 580..772.
         /// </summary>
-        public double[] feature = new double[193 * 2 + 1];//谱线划分与特征提取
+        public double[] feature = new double[193 * 4 + 1];//谱线划分与特征提取
 
         /// <summary>
         /// Returns false and adds nothing when mass lies outside 0..2000. Residues are looked up as

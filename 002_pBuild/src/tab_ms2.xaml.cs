@@ -4,6 +4,7 @@ using OxyPlot.Axes;
 using OxyPlot.Series;
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -24,8 +25,8 @@ namespace pBuild
         /// </summary>
         private void convert_svg(string old_file_name, string new_file_name)
         {
-            StreamReader sr = new StreamReader(old_file_name);
-            StreamWriter sw = new StreamWriter(new_file_name);
+            using StreamReader sr = new StreamReader(old_file_name);
+            using StreamWriter sw = new StreamWriter(new_file_name);
             // Y of the last label ending in '+'. Numeric labels below it are shifted more than
             // labels above it, so it must be read before them in file order; until one is seen it
             // stays 0.
@@ -50,9 +51,9 @@ namespace pBuild
                         string[] tmp = str.Split(new char[] { ',' });
                         // translate(x,y): only y changes, so "translate(120.5,300)" becomes
                         // "translate(120.5,295.0000)".
-                        double line_width = double.Parse(tmp[1]);
+                        double line_width = double.Parse(tmp[1], CultureInfo.InvariantCulture);
                         line_width = line_width - 5;
-                        string str2 = tmp[0] + "," + line_width.ToString("F4");
+                        string str2 = tmp[0] + "," + line_width.ToString("F4", CultureInfo.InvariantCulture);
                         // Replace swaps every copy of the coordinate text in the line, not only
                         // the one inside translate(...).
                         tmp_line = line.Replace(str, str2);
@@ -66,7 +67,7 @@ namespace pBuild
                         string str = tmp2.Substring(0, tmp3_index);
                         string[] tmp = str.Split(new char[] { ',' });
                         // Only recorded; this label itself is written out unchanged.
-                        match_line_height = double.Parse(tmp[1]);
+                        match_line_height = double.Parse(tmp[1], CultureInfo.InvariantCulture);
                     }
                     else if (Config_Help.IsIntegerAllowed(items[1]))
                     {
@@ -76,19 +77,19 @@ namespace pBuild
                         int tmp3_index = tmp2.IndexOf(')');
                         string str = tmp2.Substring(0, tmp3_index);
                         string[] tmp = str.Split(new char[] { ',' });
-                        double line_width = double.Parse(tmp[1]);
+                        double line_width = double.Parse(tmp[1], CultureInfo.InvariantCulture);
                         // SVG y grows downward, so a larger y lies below the recorded charge label
                         // and is moved 5 units; other labels are moved 3.
                         if (line_width > match_line_height)
                         {
                             line_width = line_width - 5;
-                            string str2 = tmp[0] + "," + line_width.ToString("F4");
+                            string str2 = tmp[0] + "," + line_width.ToString("F4", CultureInfo.InvariantCulture);
                             tmp_line = line.Replace(str, str2);
                         }
                         else
                         {
                             line_width = line_width - 3;
-                            string str3 = tmp[0] + "," + line_width.ToString("F4");
+                            string str3 = tmp[0] + "," + line_width.ToString("F4", CultureInfo.InvariantCulture);
                             tmp_line = line.Replace(str, str3);
                         }
                     }
@@ -100,9 +101,9 @@ namespace pBuild
                         int tmp3_index = tmp2.IndexOf(')');
                         string str = tmp2.Substring(0, tmp3_index);
                         string[] tmp = str.Split(new char[] { ',' });
-                        double line_width = double.Parse(tmp[1]);
+                        double line_width = double.Parse(tmp[1], CultureInfo.InvariantCulture);
                         line_width = line_width - 5;
-                        string str2 = tmp[0] + "," + line_width.ToString("F4");
+                        string str2 = tmp[0] + "," + line_width.ToString("F4", CultureInfo.InvariantCulture);
                         tmp_line = line.Replace(str, str2);
                     }
                     else if (items[1] == "y")
@@ -113,9 +114,9 @@ namespace pBuild
                         int tmp3_index = tmp2.IndexOf(')');
                         string str = tmp2.Substring(0, tmp3_index);
                         string[] tmp = str.Split(new char[] { ',' });
-                        double line_width = double.Parse(tmp[1]);
+                        double line_width = double.Parse(tmp[1], CultureInfo.InvariantCulture);
                         line_width = line_width - 3;
-                        string str2 = tmp[0] + "," + line_width.ToString("F4");
+                        string str2 = tmp[0] + "," + line_width.ToString("F4", CultureInfo.InvariantCulture);
                         tmp_line = line.Replace(str, str2);
                     }
                 }
@@ -276,9 +277,9 @@ namespace pBuild
                 }
                 else if (item == export_ratio_mi || s == "9")
                 {
-                    // Returns before the copy when no quantification file is set; the cursor is
-                    // reset here because the shared reset at the end is skipped.
-                    if (task.quantification_file == "")
+                    // Returns before the copy when no task or no quantification file is set; the
+                    // cursor is reset here because the shared reset at the end is skipped.
+                    if (task == null || task.quantification_file == "")
                     {
                         MessageBox.Show(Message_Help.MODEL_OPEN_WRONG);
                         this.Cursor = null;

@@ -58,4 +58,16 @@ public class ModelTests
         fragments = Protein_Help.split(new Protein { SQ = "ABCDEFGHK", psm_index = new List<int> { 0, 1 } }, psms, 5);
         Assert.Equal((1, 2), (fragments[0].intervals[0].layer_number, fragments[1].intervals[0].layer_number));
     }
+
+    [Fact]
+    public void Ion_features_of_flag_one_go_after_the_b_and_y_blocks()
+    {
+        List<ION> ions = new List<ION>();
+        Assert.True(ION.addB(ions, 500, "PEK", 1, 1, new int[26]));
+        Assert.True(ION.addY(ions, 1500, "PEK", 1, 1, new int[26]));
+        Assert.False(ION.addB(ions, 2001, "PEK", 1, 1, new int[26]));
+
+        Assert.Equal((0.25, 500.0), (ions[0].feature[387], ions[0].feature[388]));
+        Assert.Equal((0.75, 500.0), (ions[1].feature[580], ions[1].feature[582]));
+    }
 }
