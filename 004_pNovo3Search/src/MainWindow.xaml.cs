@@ -246,6 +246,11 @@ namespace pNovo3_Search
 		private void initial_mods()
 		{
 			this.all_modifications = File_Helper.load_Modification("modification.ini");
+			// The chosen variable mods stay chosen after a reload, so they are not offered again.
+			for (int i = 0; i < this.selected_variable_modifications.Count; i++)
+			{
+				this.all_modifications.Remove(this.selected_variable_modifications[i]);
+			}
 			ObservableCollection<string> observableCollection = this.get_strings(this.all_modifications);
 			ObservableCollection<string> observableCollection2 = new ObservableCollection<string>();
 			for (int i = 0; i < observableCollection.Count; i++)
@@ -264,6 +269,7 @@ namespace pNovo3_Search
 			this.selectedFixMod.ItemsSource = itemsSource;
 			this.Modifications.ItemsSource = observableCollection2;
 			Modification item = Config_Helper.str_to_mod["Carbamidomethyl[C]"] as Modification;
+			this.all_modifications.Remove(item);	//so adding or removing a mod does not offer it again
 			this.selected_fixed_modifications.Clear();	//a reload after pConfig starts again from Carbamidomethyl[C] alone, as the Fixed list shows
 			this.selected_fixed_modifications.Add(item);
 		}
@@ -528,6 +534,7 @@ namespace pNovo3_Search
         }
 
 		private string output_information = "";
+		private readonly object output_lock = new object();	//the workers append to output_information one at a time
 
 		private void search_btnClk(object sender, RoutedEventArgs e)
 		{
@@ -537,6 +544,7 @@ namespace pNovo3_Search
                 all_PredictFiles.Clear();
                 all_PredictTmpFiles.Clear();
                 all_featureFiles.Clear();
+                all_ori_mgfFiles.Clear();
                 curr_file_index = 0;
                 allBackgroundWorkers.Clear();
                 param_files.Clear();
@@ -616,9 +624,9 @@ namespace pNovo3_Search
                         this.file_type,
                         false);
                 }
-                // From here all_ThreadFiles and all_new_files are the same list, so the ETD chunks
-                // appended below are also visited by the param-file loop that follows.
-                all_ThreadFiles = all_new_files;
+                // all_ThreadFiles holds the main chunks and then the ETD chunks; the param-file loop
+                // that follows visits only the main chunks, each paired with its ETD chunk.
+                all_ThreadFiles = new List<string>(all_new_files);
                 for(int i=0;i < all_new_files2.Count; i++)
                 {
                     all_ThreadFiles.Add(all_new_files2[i]);
@@ -673,7 +681,7 @@ namespace pNovo3_Search
 			process.StartInfo.CreateNoWindow = true;
 			process.StartInfo.RedirectStandardInput = true;
 			process.StartInfo.RedirectStandardOutput = true;
-			process.StartInfo.RedirectStandardError = true;
+			process.StartInfo.RedirectStandardError = false;	//left in the run's own hidden console, so no unread pipe fills
 			process.StartInfo.Arguments = "\"" + param_file + "\" result";
 			process.Start();
 			StreamReader standardOutput = process.StandardOutput;
@@ -682,7 +690,10 @@ namespace pNovo3_Search
             // a full output pipe.
             while (!standardOutput.EndOfStream)
             {
-                output_information += text;
+                lock (output_lock)
+                {
+                    output_information += text;
+                }
                 text = standardOutput.ReadLine();
                 // A progress line ends in a percentage after a tab. The number between the last
                 // tab and the last % is reported, truncated. Example: "Searching\t37.5%" reports
@@ -712,14 +723,17 @@ namespace pNovo3_Search
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.RedirectStandardInput = true;
             process.StartInfo.RedirectStandardOutput = true;
-            process.StartInfo.RedirectStandardError = true;
+            process.StartInfo.RedirectStandardError = false;
             process.StartInfo.Arguments = "\""+param_file+"\" \"1\"";
             process.Start();
             StreamReader standardOutput = process.StandardOutput;
             string text = standardOutput.ReadLine();
             while (!standardOutput.EndOfStream)
             {
-                output_information += text;
+                lock (output_lock)
+                {
+                    output_information += text;
+                }
                 text = standardOutput.ReadLine();
                 // Same progress format as the search engine. Example: "Predicting\t80.2%" reports
                 // 80.
@@ -898,9 +912,9 @@ namespace pNovo3_Search
             try
             {
                 Output.ScrollToEnd();
-                // This uses the same hand-out scheme as the search stage, bounded by file_number
-                // again.
-                while (curr_file_index < file_number)
+                // This uses the same hand-out scheme as the search stage, over every predict param,
+                // main and ETD chunks alike.
+                while (curr_file_index < param_files.Count)
                 {
                     int bgIndex = (int)e.Result;
                     allBackgroundWorkers[bgIndex].RunWorkerAsync(param_files[curr_file_index++] + " " + bgIndex);
@@ -993,13 +1007,12 @@ namespace pNovo3_Search
 		{
             try
             {
-                // Any launch failure, such as a missing pBuild.exe, is swallowed without a
-                // message.
+                // Any launch failure, such as a missing pBuild.exe, is shown as for pConfig.
                 Process.Start("pBuild.exe", "\"" + this.output_file_tbx.Text + "\"");
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
-
+                System.Windows.MessageBox.Show("Sorry, something is wrong with pBuild.exe!\n" + ex.Message);
             }
 			
 		}
@@ -1101,6 +1114,7 @@ namespace pNovo3_Search
         {
             string paramFile = this.paramTbx.Text;
             string resultFile = this.resultTbx.Text;
+            all_ori_mgfFiles.Clear();
             for (int i = 0; i < all_files.Count; i++)
             {
                 all_ori_mgfFiles.Add(all_files[i].FilePath);

@@ -207,12 +207,13 @@ namespace pNovo3_Search.Helper
         }
         public static void analysisModification2(List<string> paths,double score)
         {
+            StreamReader re = null;
             try
             {
                 Hashtable hash2 = new Hashtable();
                 for (int i = 0; i < paths.Count; i++)
                 {
-                    StreamReader re = new StreamReader(paths[i]);
+                    re = new StreamReader(paths[i]);
                     Hashtable ht = new Hashtable();
                     Hashtable ht2 = new Hashtable();
                     string spectra = "";
@@ -328,8 +329,8 @@ namespace pNovo3_Search.Helper
             catch(Exception x)
             {
                 // Any failure, such as a missing file or a malformed line, is shown in a dialog.
-                // The mod.txt write is skipped, and readers opened before the exception are not
-                // closed.
+                // The mod.txt write is skipped, and the file being read is closed.
+                re?.Close();
                 MessageBox.Show(x.ToString());
             }
         }

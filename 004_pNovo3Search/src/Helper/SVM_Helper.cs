@@ -35,6 +35,8 @@ namespace pNovo3_Search.Helper
 
         public List<List<string>> m_vvModelPaths = new List<List<string>>();
 
+        private bool m_bFailed = false;                        // a group's training or prediction threw
+
 
         public SVM_Helper( MainWindow mainW, int number, string outputPath, string bestPath)
         {
@@ -52,8 +54,8 @@ namespace pNovo3_Search.Helper
             string bestResPath = m_strBestResPath;
 
             List<Pep_Feature> res = new List<Pep_Feature>();
-            StreamReader sr = new StreamReader(filePath);
-            StreamReader bestRD = new StreamReader(bestResPath);
+            using StreamReader sr = new StreamReader(filePath);
+            using StreamReader bestRD = new StreamReader(bestResPath);
             Hashtable hash = new Hashtable();
             int rawId = 0;
             int id = 0;
@@ -239,6 +241,16 @@ namespace pNovo3_Search.Helper
 
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A group that threw (e.g. LibSVM wrote no model) ends the rescoring: its error is
+            // shown once, no further group starts and nothing is merged.
+            if (e.Error != null && !m_bFailed)
+            {
+                m_bFailed = true;
+                MessageBox.Show(e.Error.ToString());
+                mainW.search_btn.IsEnabled = true;
+            }
+            if (m_bFailed)
+                return;
             // While groups remain, the finished worker is reused for the next one. IsBusy is
             // already false when RunWorkerCompleted is raised.
             if (m_nId < m_nRawNum)
