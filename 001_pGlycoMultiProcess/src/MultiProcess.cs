@@ -61,7 +61,7 @@ namespace pGlycoMultiProcess
         public ExitEventHandler(EXEProcess exe)
         {
             this.exe = exe;
-            BindHander();
+            BindHandler();
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace pGlycoMultiProcess
             return true;
         }
 
-        private void BindHander()
+        private void BindHandler()
         {
             // Uses += so each new instance adds its delegate to the shared static handler instead
             // of replacing it.
@@ -230,10 +230,9 @@ namespace pGlycoMultiProcess
                     {
                         is_all_process_finished = false;
                         //handle output
-                        string line;
                         // ReadLine blocks until this worker prints a line or closes its output, so
                         // one quiet worker pauses the relay for all the others.
-                        line = _process_list[i].StandardOutput.ReadLine();
+                        string line = _process_list[i].StandardOutput.ReadLine();
                         if (line != null)
                         {
                             _print_process(line, i);
@@ -366,7 +365,7 @@ namespace pGlycoMultiProcess
         private int process_num = 1;
         private string type = "pGlyco";
         private EXEProcess ep = new EXEProcess();
-        private MultiProcessPrepare _prepair;
+        private MultiProcessPrepare _prepare;
         private MultiProcessFinalize _finalize;
 
         private MultiProcess(string type, int nProcess, string exe, string cfg)
@@ -405,11 +404,11 @@ namespace pGlycoMultiProcess
             {
                 case "pglyco":
                     // Has to run after the prepare step, because the output directory and
-                    // subdirectories come from _prepair.
-                    finalize_ = new pGlycoFinalizeCreator(this.cfg, this._prepair.GetOutputDir(), this._prepair.GetOutputSubDirs());
+                    // subdirectories come from _prepare.
+                    finalize_ = new pGlycoFinalizeCreator(this.cfg, this._prepare.GetOutputDir(), this._prepare.GetOutputSubDirs());
                     break;
                 case "pparse":
-                    finalize_ = new pParseFinalizeCreator(this.cfg, this._prepair.GetOutputDir(), this._prepair.GetOutputSubDirs());
+                    finalize_ = new pParseFinalizeCreator(this.cfg, this._prepare.GetOutputDir(), this._prepare.GetOutputSubDirs());
                     break;
             }
             if (finalize_ != null)
@@ -421,7 +420,7 @@ namespace pGlycoMultiProcess
 
         private void _run_multi()
         {
-            string[] cfgs = _prepair.GetCommandLets();
+            string[] cfgs = _prepare.GetCommandLets();
             // The prepare step may cut the number of workers to the number of spectrum files, so
             // the count is taken from the cfgs it wrote.
             process_num = cfgs.Length;           // correct the process number
@@ -439,7 +438,7 @@ namespace pGlycoMultiProcess
         {
             // The order matters: prepare writes the cfgs, the workers use them, then finalize
             // reads the workers' outputs.
-            _prepair = GetDataPrepare();
+            _prepare = GetDataPrepare();
             _run_multi();
             _finalize = GetDataFinalize();
             _finalize.MergeResults();

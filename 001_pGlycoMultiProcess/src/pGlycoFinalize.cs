@@ -52,12 +52,9 @@ namespace pGlycoMultiProcess
             //
             // open file of sub process and load it
             //
-            string filename1 = "pGlycoDB-GP-FDR.txt";
-            string filename2 = "pGlycoDB-GP-FDR-Pro.txt";
-            string filename3 = "pGlycoDB-GP-FDR-Pro-Quant.txt";
-            _merge_a_file(filename1);
-            _merge_a_file(filename2);
-            _merge_a_file(filename3);
+            _merge_a_file("pGlycoDB-GP-FDR.txt");
+            _merge_a_file("pGlycoDB-GP-FDR-Pro.txt");
+            _merge_a_file("pGlycoDB-GP-FDR-Pro-Quant.txt");
         }
     }
 
