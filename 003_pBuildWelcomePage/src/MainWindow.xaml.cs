@@ -19,8 +19,7 @@ namespace pBuild_WelcomePage
             InitializeComponent();
 
             // The local clock gives the end year, e.g. "2014-2025" in 2025.
-            int yr = DateTime.Now.Year;
-            yearTbx.Text = "2014-" + yr;
+            yearTbx.Text = "2014-" + DateTime.Now.Year;
             // The value is read from application properties, expected to be set at start-up before
             // this window is built; if it is missing or not a string, pFind is used.
             string arg = Application.Current.Properties["ArbitraryArgName"] as string;
