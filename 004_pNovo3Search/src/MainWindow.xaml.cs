@@ -195,13 +195,13 @@ namespace pNovo3_Search
 		{
 			// Two cores are left free, with at least one choice offered. Example: 8 cores give
 			// choices 1 to 6, and 2 cores give only 1.
-			int num = Environment.ProcessorCount - 2;
-			if (num <= 0)
+			int maxThreads = Environment.ProcessorCount - 2;
+			if (maxThreads <= 0)
 			{
-				num = 1;
+				maxThreads = 1;
 			}
 			this.thread_cbx.Items.Clear();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < maxThreads; i++)
 			{
 				ComboBoxItem comboBoxItem = new ComboBoxItem();
 				comboBoxItem.Content = (i + 1).ToString();
@@ -219,7 +219,7 @@ namespace pNovo3_Search
 
 		private ObservableCollection<string> get_strings(ObservableCollection<Modification> mods)
 		{
-			List<string> list = new List<string>();
+			List<string> names = new List<string>();
 			// With "Show all" unchecked, only mods flagged Is_common are listed. Either way the
 			// names are sorted.
 			if (!this.disAllMod.IsChecked.Value)
@@ -228,7 +228,7 @@ namespace pNovo3_Search
 				{
 					if (mods[i].Is_common)
 					{
-						list.Add(mods[i].Name);
+						names.Add(mods[i].Name);
 					}
 				}
 			}
@@ -236,11 +236,11 @@ namespace pNovo3_Search
 			{
 				for (int j = 0; j < mods.Count; j++)
 				{
-					list.Add(mods[j].Name);
+					names.Add(mods[j].Name);
 				}
 			}
-			list.Sort();
-			return new ObservableCollection<string>(list);
+			names.Sort();
+			return new ObservableCollection<string>(names);
 		}
 
 		private void initial_mods()
@@ -251,15 +251,15 @@ namespace pNovo3_Search
 			{
 				this.all_modifications.Remove(this.selected_variable_modifications[i]);
 			}
-			ObservableCollection<string> observableCollection = this.get_strings(this.all_modifications);
-			ObservableCollection<string> observableCollection2 = new ObservableCollection<string>();
-			for (int i = 0; i < observableCollection.Count; i++)
+			ObservableCollection<string> names = this.get_strings(this.all_modifications);
+			ObservableCollection<string> available = new ObservableCollection<string>();
+			for (int i = 0; i < names.Count; i++)
 			{
 				// Carbamidomethyl[C] starts as the only fixed mod and is left out of the available
 				// list.
-				if (observableCollection[i] != "Carbamidomethyl[C]")
+				if (names[i] != "Carbamidomethyl[C]")
 				{
-					observableCollection2.Add(observableCollection[i]);
+					available.Add(names[i]);
 				}
 			}
 			ObservableCollection<string> itemsSource = new ObservableCollection<string>
@@ -267,21 +267,21 @@ namespace pNovo3_Search
 				"Carbamidomethyl[C]"
 			};
 			this.selectedFixMod.ItemsSource = itemsSource;
-			this.Modifications.ItemsSource = observableCollection2;
-			Modification item = Config_Helper.str_to_mod["Carbamidomethyl[C]"] as Modification;
-			this.all_modifications.Remove(item);	//so adding or removing a mod does not offer it again
+			this.Modifications.ItemsSource = available;
+			Modification carbamidomethyl = Config_Helper.str_to_mod["Carbamidomethyl[C]"] as Modification;
+			this.all_modifications.Remove(carbamidomethyl);	//so adding or removing a mod does not offer it again
 			this.selected_fixed_modifications.Clear();	//a reload after pConfig starts again from Carbamidomethyl[C] alone, as the Fixed list shows
-			this.selected_fixed_modifications.Add(item);
+			this.selected_fixed_modifications.Add(carbamidomethyl);
 		}
 
 		private void initial_enzyme()
 		{
-			List<string> list = File_Helper.load_enzyme_file("enzyme.ini");
-			for (int i = 0; i < list.Count; i++)
+			List<string> enzymes = File_Helper.load_enzyme_file("enzyme.ini");
+			for (int i = 0; i < enzymes.Count; i++)
 			{
 				ComboBoxItem comboBoxItem = new ComboBoxItem();
-				comboBoxItem.Content = list[i];
-				if (list[i].Contains("Trypsin"))
+				comboBoxItem.Content = enzymes[i];
+				if (enzymes[i].Contains("Trypsin"))
 				{
 					comboBoxItem.IsSelected = true;
 				}
@@ -295,34 +295,34 @@ namespace pNovo3_Search
 		/// </summary>
 		private void setDFSizeText(double size)
 		{
-			double num = 1.0;
+			double scale = 1.0;
 			this.size_unit.Text = " GB";
 			if (size < 1.0)
 			{
-				num *= 1024.001;
+				scale *= 1024.001;
 				this.size_unit.Text = " MB";
 				if (size * 1024.0 < 1.0)
 				{
-					num *= 1024.001;
+					scale *= 1024.001;
 					this.size_unit.Text = " KB";
 				}
 			}
-			this.dfsize.Text = Math.Round(size * num, 3).ToString();
+			this.dfsize.Text = Math.Round(size * scale, 3).ToString();
 		}
 
 		private double getDFSize(ObservableCollection<Data_File> flist)
 		{
-			double num = 0.0;
+			double totalMB = 0.0;
 			for (int i = 0; i < flist.Count; i++)
 			{
 				string fileSize = flist[i].FileSize;
 				// Each FileSize must contain "MB" (e.g. "512.5MB"). The number before its last
 				// occurrence is summed in MB. Without "MB", LastIndexOf gives -1 and Substring
 				// throws.
-				num += Tool_Helper.getDouble(fileSize.Substring(0, fileSize.LastIndexOf("MB")));
+				totalMB += Tool_Helper.getDouble(fileSize.Substring(0, fileSize.LastIndexOf("MB")));
 			}
 			// The result is in GB. Example: "512MB" and "1024MB" give 1536 MB, returned as 1.5.
-			return Math.Round(num / 1024.0001, 3);
+			return Math.Round(totalMB / 1024.0001, 3);
 		}
 
         private void Add_DataFiles(object sender, RoutedEventArgs e)
@@ -435,8 +435,8 @@ namespace pNovo3_Search
 		{
 			for (int i = 0; i < this.Modifications.SelectedItems.Count; i++)
 			{
-				string text = this.Modifications.SelectedItems[i] as string;
-				Modification modification = Config_Helper.str_to_mod[text] as Modification;
+				string name = this.Modifications.SelectedItems[i] as string;
+				Modification modification = Config_Helper.str_to_mod[name] as Modification;
 				this.selected_fixed_modifications.Add(modification);
 				// Remove finds the mod only if str_to_mod yields an object equal to the one held
 				// in all_modifications.
@@ -451,8 +451,8 @@ namespace pNovo3_Search
 		{
 			for (int i = 0; i < this.selectedFixMod.SelectedItems.Count; i++)
 			{
-				string text = this.selectedFixMod.SelectedItems[i] as string;
-				Modification modification = Config_Helper.str_to_mod[text] as Modification;
+				string name = this.selectedFixMod.SelectedItems[i] as string;
+				Modification modification = Config_Helper.str_to_mod[name] as Modification;
 				this.selected_fixed_modifications.Remove(modification);
 				this.all_modifications.Add(modification);
 			}
@@ -464,8 +464,8 @@ namespace pNovo3_Search
 		{
 			for (int i = 0; i < this.Modifications.SelectedItems.Count; i++)
 			{
-				string text = this.Modifications.SelectedItems[i] as string;
-				Modification modification = Config_Helper.str_to_mod[text] as Modification;
+				string name = this.Modifications.SelectedItems[i] as string;
+				Modification modification = Config_Helper.str_to_mod[name] as Modification;
 				this.selected_variable_modifications.Add(modification);
 				this.all_modifications.Remove(modification);
 			}
@@ -477,8 +477,8 @@ namespace pNovo3_Search
 		{
 			for (int i = 0; i < this.selectedVarMod.SelectedItems.Count; i++)
 			{
-				string text = this.selectedVarMod.SelectedItems[i] as string;
-				Modification modification = Config_Helper.str_to_mod[text] as Modification;
+				string name = this.selectedVarMod.SelectedItems[i] as string;
+				Modification modification = Config_Helper.str_to_mod[name] as Modification;
 				this.selected_variable_modifications.Remove(modification);
 				this.all_modifications.Add(modification);
 			}
@@ -685,25 +685,25 @@ namespace pNovo3_Search
 			process.StartInfo.Arguments = "\"" + param_file + "\" result";
 			process.Start();
 			StreamReader standardOutput = process.StandardOutput;
-			string text = standardOutput.ReadLine();
+			string line = standardOutput.ReadLine();
             // Standard output is read to the end before WaitForExit, so the child cannot block on
             // a full output pipe.
             while (!standardOutput.EndOfStream)
             {
                 lock (output_lock)
                 {
-                    output_information += text;
+                    output_information += line;
                 }
-                text = standardOutput.ReadLine();
+                line = standardOutput.ReadLine();
                 // A progress line ends in a percentage after a tab. The number between the last
                 // tab and the last % is reported, truncated. Example: "Searching\t37.5%" reports
                 // 37.
-                if (text.Contains("%"))
+                if (line.Contains("%"))
                 {
-                    int num1 = text.LastIndexOf('%');
-                    string subString = text.Substring(0, num1);
-                    int num2 = subString.LastIndexOf('\t');
-                    Double percent = Tool_Helper.getDouble(subString.Substring(num2 + 1));
+                    int percentPos = line.LastIndexOf('%');
+                    string subString = line.Substring(0, percentPos);
+                    int tabPos = subString.LastIndexOf('\t');
+                    Double percent = Tool_Helper.getDouble(subString.Substring(tabPos + 1));
                     // ReportProgress throws when WorkerReportsProgress is false, so it is checked
                     // first.
                     if (this.allBackgroundWorkers[bgIndex].IsBusy && this.allBackgroundWorkers[bgIndex] != null && this.allBackgroundWorkers[bgIndex].WorkerReportsProgress)
@@ -727,22 +727,22 @@ namespace pNovo3_Search
             process.StartInfo.Arguments = "\""+param_file+"\" \"1\"";
             process.Start();
             StreamReader standardOutput = process.StandardOutput;
-            string text = standardOutput.ReadLine();
+            string line = standardOutput.ReadLine();
             while (!standardOutput.EndOfStream)
             {
                 lock (output_lock)
                 {
-                    output_information += text;
+                    output_information += line;
                 }
-                text = standardOutput.ReadLine();
+                line = standardOutput.ReadLine();
                 // Same progress format as the search engine. Example: "Predicting\t80.2%" reports
                 // 80.
-                if (text.Contains("%"))
+                if (line.Contains("%"))
                 {
-                    int num1 = text.LastIndexOf('%');
-                    string subString = text.Substring(0, num1);
-                    int num2 = subString.LastIndexOf('\t');
-                    Double percent = Tool_Helper.getDouble(subString.Substring(num2 + 1));
+                    int percentPos = line.LastIndexOf('%');
+                    string subString = line.Substring(0, percentPos);
+                    int tabPos = subString.LastIndexOf('\t');
+                    Double percent = Tool_Helper.getDouble(subString.Substring(tabPos + 1));
                     if (this.allBackgroundWorkers[bgIndex].IsBusy && this.allBackgroundWorkers[bgIndex] != null && this.allBackgroundWorkers[bgIndex].WorkerReportsProgress)
                     {
                         allBackgroundWorkers[bgIndex].ReportProgress((int)percent);
@@ -965,43 +965,43 @@ namespace pNovo3_Search
 		/// </summary>
 		public static string ExecDateDiff(DateTime dateBegin, DateTime dateEnd)
 		{
-			TimeSpan timeSpan = new TimeSpan(dateBegin.Ticks);
-			TimeSpan timeSpan2 = new TimeSpan(dateEnd.Ticks);
-			TimeSpan timeSpan3 = timeSpan.Subtract(timeSpan2).Duration();
-			return timeSpan3.TotalSeconds + "s";
+			TimeSpan begin = new TimeSpan(dateBegin.Ticks);
+			TimeSpan end = new TimeSpan(dateEnd.Ticks);
+			TimeSpan diff = begin.Subtract(end).Duration();
+			return diff.TotalSeconds + "s";
 		}
 
 		public static double ExecDateDiff2(DateTime dateBegin, DateTime dateEnd) {
-			TimeSpan timeSpan = new TimeSpan(dateBegin.Ticks);
-			TimeSpan timeSpan2 = new TimeSpan(dateEnd.Ticks);
-			TimeSpan timeSpan3 = timeSpan.Subtract(timeSpan2).Duration();
-			return timeSpan3.TotalSeconds;
+			TimeSpan begin = new TimeSpan(dateBegin.Ticks);
+			TimeSpan end = new TimeSpan(dateEnd.Ticks);
+			TimeSpan diff = begin.Subtract(end).Duration();
+			return diff.TotalSeconds;
 		}
 		private void anaMod_btn(object sender, RoutedEventArgs e)
 		{
-			string text = this.resultPath_txb.Text;
+			string input = this.resultPath_txb.Text;
 			double ton = 10.0;
 			// The input is "path;path@tolerance". Without '@' the tolerance stays 10. Example:
 			// "a.txt;b.txt@20" analyses two files at 20.
-			if (text.Contains('@'))
+			if (input.Contains('@'))
 			{
-				string[] array = text.Split(new char[]
+				string[] parts = input.Split(new char[]
 				{
 					'@'
 				});
-				text = array[0];
-				ton = Tool_Helper.getDouble(array[1]);
+				input = parts[0];
+				ton = Tool_Helper.getDouble(parts[1]);
 			}
-			string[] array2 = text.Split(new char[]
+			string[] paths = input.Split(new char[]
 			{
 				';'
 			});
-			List<string> list = new List<string>();
-			for (int i = 0; i < array2.Length; i++)
+			List<string> pathList = new List<string>();
+			for (int i = 0; i < paths.Length; i++)
 			{
-				list.Add(array2[i]);
+				pathList.Add(paths[i]);
 			}
-			Analysis.analysisModification2(list, ton);
+			Analysis.analysisModification2(pathList, ton);
 		}
 		public void run_pBuild_Clk(object sender, RoutedEventArgs e)
 		{
