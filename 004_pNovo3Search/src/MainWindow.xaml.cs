@@ -262,11 +262,10 @@ namespace pNovo3_Search
 					available.Add(names[i]);
 				}
 			}
-			ObservableCollection<string> itemsSource = new ObservableCollection<string>
+			this.selectedFixMod.ItemsSource = new ObservableCollection<string>
 			{
 				"Carbamidomethyl[C]"
 			};
-			this.selectedFixMod.ItemsSource = itemsSource;
 			this.Modifications.ItemsSource = available;
 			Modification carbamidomethyl = Config_Helper.str_to_mod["Carbamidomethyl[C]"] as Modification;
 			this.all_modifications.Remove(carbamidomethyl);	//so adding or removing a mod does not offer it again
@@ -327,8 +326,7 @@ namespace pNovo3_Search
 
         private void Add_DataFiles(object sender, RoutedEventArgs e)
         {
-            ComboBoxItem comboBoxItem = this.ms2_format_cbx.SelectedItem as ComboBoxItem;
-            this.file_type = (comboBoxItem.Content as string);
+            this.file_type = (this.ms2_format_cbx.SelectedItem as ComboBoxItem).Content as string;
 
             System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
             openFileDialog.Multiselect = true;
@@ -344,14 +342,12 @@ namespace pNovo3_Search
             {
                 openFileDialog.Filter = "ms2 files (*.ms2)|*.ms2";
             }
-            System.Windows.Forms.DialogResult dialogResult = openFileDialog.ShowDialog();
-            if (dialogResult == System.Windows.Forms.DialogResult.OK)
+            if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 string[] fileNames = openFileDialog.FileNames;
                 for (int i = 0; i < fileNames.Length; i++)
                 {
-                    string name = fileNames[i];
-                    this.all_files.Add(new Data_File(name));
+                    this.all_files.Add(new Data_File(fileNames[i]));
                 }
             }
             this.fileList.ItemsSource = this.all_files;
@@ -361,8 +357,7 @@ namespace pNovo3_Search
 
         private void Add_DataFiles2(object sender, RoutedEventArgs e)
         {
-            ComboBoxItem comboBoxItem = this.ms2_format_cbx.SelectedItem as ComboBoxItem;
-            this.file_type = (comboBoxItem.Content as string);
+            this.file_type = (this.ms2_format_cbx.SelectedItem as ComboBoxItem).Content as string;
 
             System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
             openFileDialog.Multiselect = true;
@@ -378,14 +373,12 @@ namespace pNovo3_Search
             {
                 openFileDialog.Filter = "ms2 files (*.ms2)|*.ms2";
             }
-            System.Windows.Forms.DialogResult dialogResult = openFileDialog.ShowDialog();
-            if (dialogResult == System.Windows.Forms.DialogResult.OK)
+            if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 string[] fileNames = openFileDialog.FileNames;
                 for (int i = 0; i < fileNames.Length; i++)
                 {
-                    string name = fileNames[i];
-                    this.all_files2.Add(new Data_File(name));
+                    this.all_files2.Add(new Data_File(fileNames[i]));
                 }
             }
             this.fileList2.ItemsSource = this.all_files2;
@@ -396,8 +389,7 @@ namespace pNovo3_Search
 			// taking index 0 on each pass empties the selection.
 			while (this.fileList.SelectedItems.Count > 0)
 			{
-				Data_File item = this.fileList.SelectedItems[0] as Data_File;
-				this.all_files.Remove(item);
+				this.all_files.Remove(this.fileList.SelectedItems[0] as Data_File);
 			}
 			this.all_files.Remove(this.fileList.SelectedItem as Data_File);
 			this.fileList.SelectedIndex = -1;
@@ -408,8 +400,7 @@ namespace pNovo3_Search
 		{
 			while (this.fileList2.SelectedItems.Count > 0)
 			{
-				Data_File item = this.fileList2.SelectedItems[0] as Data_File;
-				this.all_files2.Remove(item);
+				this.all_files2.Remove(this.fileList2.SelectedItems[0] as Data_File);
 			}
 			this.all_files2.Remove(this.fileList2.SelectedItem as Data_File);
 			this.fileList2.SelectedIndex = -1;
@@ -526,8 +517,7 @@ namespace pNovo3_Search
         private void select_output_btn(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
-            System.Windows.Forms.DialogResult dialogResult = folderBrowserDialog.ShowDialog();
-            if (dialogResult == System.Windows.Forms.DialogResult.OK)
+            if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 this.output_file_tbx.Text = folderBrowserDialog.SelectedPath;
             }
@@ -967,15 +957,13 @@ namespace pNovo3_Search
 		{
 			TimeSpan begin = new TimeSpan(dateBegin.Ticks);
 			TimeSpan end = new TimeSpan(dateEnd.Ticks);
-			TimeSpan diff = begin.Subtract(end).Duration();
-			return diff.TotalSeconds + "s";
+			return begin.Subtract(end).Duration().TotalSeconds + "s";
 		}
 
 		public static double ExecDateDiff2(DateTime dateBegin, DateTime dateEnd) {
 			TimeSpan begin = new TimeSpan(dateBegin.Ticks);
 			TimeSpan end = new TimeSpan(dateEnd.Ticks);
-			TimeSpan diff = begin.Subtract(end).Duration();
-			return diff.TotalSeconds;
+			return begin.Subtract(end).Duration().TotalSeconds;
 		}
 		private void anaMod_btn(object sender, RoutedEventArgs e)
 		{
@@ -1089,7 +1077,7 @@ namespace pNovo3_Search
             // this must run before the first file or folder dialog is created.
             System.Windows.Forms.Application.EnableVisualStyles();
             System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
-            CrashReportMgr crm = new CrashReportMgr();
+            new CrashReportMgr();
         }
 
         private void ms2_instrument_cbx_SelectionChanged(object sender, SelectionChangedEventArgs e)
