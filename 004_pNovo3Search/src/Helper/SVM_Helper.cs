@@ -255,8 +255,8 @@ namespace pNovo3_Search.Helper
             // already false when RunWorkerCompleted is raised.
             if (m_nId < m_nRawNum)
             {
-                int x = (int)e.Result;
-                m_vAllWorkers[x].RunWorkerAsync(x + " " + (m_nId++));
+                int workerId = (int)e.Result;
+                m_vAllWorkers[workerId].RunWorkerAsync(workerId + " " + (m_nId++));
                 return;
             }
             // Only the last worker to finish merges, cleans up and notifies the user, once no
@@ -299,9 +299,9 @@ namespace pNovo3_Search.Helper
                 // line is treated as usable.
                 if(line.StartsWith("total_sv"))
                 {
-                    int num = int.Parse(line.Split(' ')[1]);
+                    int svCount = int.Parse(line.Split(' ')[1]);
                     sr.Close();
-                    if (num == 0)
+                    if (svCount == 0)
                         return false;
                     return true;
                 }
@@ -487,13 +487,13 @@ namespace pNovo3_Search.Helper
             features.Sort(new Pep_Feautre_Score_Greater());
             // 5% of the group, capped at TRAINING_PSM_COUNT. For example, 20000 entries give 1000,
             // and 100000 give 5000, cut to 3000.
-            int num = (int)(ratio * features.Count());
-            if (num > features.Count())
-                num = features.Count();
-            if (num > TRAINING_PSM_COUNT)
-                num = TRAINING_PSM_COUNT;
+            int trainCount = (int)(ratio * features.Count());
+            if (trainCount > features.Count())
+                trainCount = features.Count();
+            if (trainCount > TRAINING_PSM_COUNT)
+                trainCount = TRAINING_PSM_COUNT;
             StreamWriter sw = new StreamWriter(path);
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < trainCount; i++)
             {
                 Pep_Bean pBest = features[i].m_pFirst;
                 Pep_Bean pTenth = features[i].m_pTenth;
