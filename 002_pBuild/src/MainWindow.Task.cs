@@ -560,7 +560,7 @@ namespace pBuild
                     double ret_time = 0;
                     double max_inten = read_peaks(task.get_pf1_path(raw_name), ms1_hash, scan, 0, ref peaks, ref ret_time);
                     double mz_theory = help is pLink.PSM_Help_2 ? ((pLink.PSM_Help_2)help).get_masses(pLink_result.pLink_label)[0]
-                        : (help.Pep.Pepmass + help.Spec.Charge * 1.00727647012) / help.Spec.Charge;
+                        : (help.Pep.Pepmass + help.Spec.Charge * PSM_Help.Proton) / help.Spec.Charge;
                     selected_ms1 = new Spectra_MS1(peaks, scan, 0, help.Spec.Pepmass, mz_theory, help.Spec.Charge, max_inten);
                     selected_ms1.Retention_Time = ret_time;
                 }
