@@ -236,8 +236,7 @@ namespace pBuild
 
                     if (selected_psm != null)
                     {
-                        int Number=dis_help.Psm_help.Peptide_Number;
-                        Model2 = dis_help.display_ms2(Number);
+                        Model2 = dis_help.display_ms2(dis_help.Psm_help.Peptide_Number);
                         if (Model2 == null)
                             return;
                         // The MS2 helper is rebuilt inside the axis handler so it uses the current
@@ -531,8 +530,7 @@ namespace pBuild
                         y = function.evi.ActualIsotopicPeakList[i][j][scan] * intense_factor;
                         double z = (generateIndex + 1) * mz_factor;
                         distance++;
-                        Point3D temp = new Point3D(x, y, z);
-                        points.Add(temp);
+                        points.Add(new Point3D(x, y, z));
                     }
                     generateIndex++;
 
@@ -600,8 +598,7 @@ namespace pBuild
             selected_psms.Clear();
             for (int i = 0; i < data.SelectedItems.Count; i++)
             {
-                PSM temp = (PSM)data.SelectedItems[i];
-                selected_psms.Add(temp);
+                selected_psms.Add((PSM)data.SelectedItems[i]);
             }
         }
 
@@ -643,8 +640,7 @@ namespace pBuild
             selected_psms.Clear();
             for (int i = 0; i < data.SelectedItems.Count; i++)
             {
-                PSM temp = (PSM)data.SelectedItems[i];
-                selected_psms.Add(temp);
+                selected_psms.Add((PSM)data.SelectedItems[i]);
             }
             // Titles are joined with newlines and there is no trailing newline after the last one.
             if (selected_psms == null || selected_psms.Count == 0) return;
@@ -675,8 +671,7 @@ namespace pBuild
             selected_psms.Clear();
             for (int i = 0; i < data.SelectedItems.Count; i++)
             {
-                PSM temp = (PSM)data.SelectedItems[i];
-                selected_psms.Add(temp);
+                selected_psms.Add((PSM)data.SelectedItems[i]);
             }
             if (selected_psms == null || selected_psms.Count == 0) return;
             string str = "";

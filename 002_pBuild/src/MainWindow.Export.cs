@@ -30,14 +30,12 @@ namespace pBuild
             {
                 return;
             }
-            Peptide a = new Peptide();
-            Display_Help m = new Display_Help(new PSM_Help(dis_help.Psm_help as PSM_Help) { Pep = a }, dis_help.ddh, dis_help.ddhms1);
-            PlotModel model = null;
+            Display_Help m = new Display_Help(new PSM_Help(dis_help.Psm_help as PSM_Help) { Pep = new Peptide() }, dis_help.ddh, dis_help.ddhms1);
             if (m.Psm_help == null)
                 return;
             // Axes 1 and 3 are reset so the new window starts unzoomed, whatever zoom the copied
             // model carried.
-            model = m.display_ms2(m.Psm_help.Peptide_Number);
+            PlotModel model = m.display_ms2(m.Psm_help.Peptide_Number);
             model.Axes[1].Reset();
             model.Axes[3].Reset();
             // The window is sized 25 units larger than the embedded MS2 border in each direction.
@@ -234,12 +232,12 @@ namespace pBuild
             third_page.Visibility = Visibility.Collapsed;
             summary_tab.SelectedIndex = 1;
             psms.Clear();
-            ObservableCollection<Spectra> spectra_0 = new ObservableCollection<Spectra>();
-            Hashtable title_index_0 = new Hashtable();
+            ObservableCollection<Spectra> plabel_spectra = new ObservableCollection<Spectra>();
+            Hashtable plabel_title_index = new Hashtable();
             string link_name = "";
-            pLink_result.psms = pLink.File_Help.load_plabel_file(plabel_file, ref spectra_0, ref title_index_0, ref link_name);
-            pLink_result.spectra = spectra_0;
-            pLink_result.title_index = title_index_0;
+            pLink_result.psms = pLink.File_Help.load_plabel_file(plabel_file, ref plabel_spectra, ref plabel_title_index, ref link_name);
+            pLink_result.spectra = plabel_spectra;
+            pLink_result.title_index = plabel_title_index;
             pLink_result.Link_Name = link_name;
             // The link name read from the plabel file must be a key in Config_Help.link_hash.
             // Otherwise the unboxing cast throws on null.
@@ -330,24 +328,23 @@ namespace pBuild
         /// <summary>
         /// Parses the spectrum title on '.' and ' '. For "1.10.10.2.dta", the base title is "1",
         /// the scan is 10 and the charge is 2; index 4 is "dta", so index_num stays 0. A numeric
-        /// fifth field is parsed as an int instead. Returns the precursor intensity read from the
+        /// fifth field is parsed as an int instead. Returns the retention time read from the
         /// MS1 scan, or 0.0 when isnot_mgf is false.
         /// </summary>
         double get_retention_time(PSM psm)
         {
             ObservableCollection<PEAK> ms1_peaks = new ObservableCollection<PEAK>();
-            double ms1_precursor = 0.0;
-            string mgf_file_prefix = psm.Title;
-            string[] title_splits_0 = mgf_file_prefix.Split(new char[] { '.', ' ' });
-            string basicTitle = title_splits_0[0];
-            int scanno = int.Parse(title_splits_0[1]);
-            int charge = int.Parse(title_splits_0[3]);
+            double retention_time = 0.0;
+            string[] title_splits = psm.Title.Split(new char[] { '.', ' ' });
+            string basicTitle = title_splits[0];
+            int scanno = int.Parse(title_splits[1]);
+            int charge = int.Parse(title_splits[3]);
             int index_num = 0;
-            if (title_splits_0.Length > 4)
+            if (title_splits.Length > 4)
             {
-                if (title_splits_0[4] != "dta")
+                if (title_splits[4] != "dta")
                 {
-                    index_num = int.Parse(title_splits_0[4]);
+                    index_num = int.Parse(title_splits[4]);
                 }
             }
 
@@ -378,15 +375,15 @@ namespace pBuild
                 {
                     ms1_scan--;
                 }
-                double intensity = 0.0;
+                double ret_time = 0.0;
                 ms1_peaks = new ObservableCollection<PEAK>();
                 string ms1_File = task.get_pf1_path(basicTitle);
-                read_peaks(ms1_File, ms1_scan_hash[j], ms1_scan, 0, ref ms1_peaks, ref intensity);
-                ms1_precursor = intensity;
+                read_peaks(ms1_File, ms1_scan_hash[j], ms1_scan, 0, ref ms1_peaks, ref ret_time);
+                retention_time = ret_time;
 
             }
 
-            return ms1_precursor;
+            return retention_time;
         }
 
         /// <summary>
@@ -835,8 +832,8 @@ namespace pBuild
             {
                 Directory.CreateDirectory(task.folder_result_path + File_Help.pBuild_tmp_file);
             }
-            string file_0 = task.folder_result_path + File_Help.pBuild_tmp_file + "\\protein.txt";
-            StreamWriter sw = new StreamWriter(file_0);
+            string protein_file = task.folder_result_path + File_Help.pBuild_tmp_file + "\\protein.txt";
+            StreamWriter sw = new StreamWriter(protein_file);
             for (int m = 0; m < protein_data.SelectedItems.Count; m++)
             {
                 selected_protein = protein_data.SelectedItems[m] as Protein;
@@ -874,7 +871,7 @@ namespace pBuild
                 sw.WriteLine();
             }
             sw.Close();
-            Process.Start("notepad.exe", file_0);
+            Process.Start("notepad.exe", protein_file);
         }
         /// <summary>
         /// Copies pFind.spectra to psm_scores.txt with an extra PSM_Score column, keeping the
@@ -891,14 +888,14 @@ namespace pBuild
             sw.WriteLine(line + "\tPSM_Score");
             while (!sr.EndOfStream)
             {
-                string line_0 = sr.ReadLine();
-                string[] lines_0 = line_0.Split(new char[] { '\t' });
-                double score = double.Parse(lines_0[4]);
+                string psm_line = sr.ReadLine();
+                string[] columns = psm_line.Split(new char[] { '\t' });
+                double score = double.Parse(columns[4]);
                 if (score > 512)
                     break;
-                string title = lines_0[0];
-                string modSQ = lines_0[5];
-                string proteinInfo = lines_0[10];
+                string title = columns[0];
+                string modSQ = columns[5];
+                string proteinInfo = columns[10];
                 string[] titles = title.Split(new char[] { '.', ' ' });
                 string basicTitle = titles[0];
                 int scanFirst = int.Parse(titles[1]);
@@ -934,10 +931,10 @@ namespace pBuild
                 // title.
                 double precursorMH = read_peaks(ms2_file, ms2_scan_hash[ms2_id], scanFirst, ucharge, ref ms2peaks, ref precursorMass, ref charge);
                 Peptide pep = new Peptide(modSQ);
-                pep.Tag_Flag = int.Parse(lines_0[14].Split(new char[] { '|' })[0]);
-                double para = 0.0;
-                pep.Mods = Modification.get_modSites(modSQ, proteinInfo, pep.Tag_Flag, ref para);
-                pep.Pepmass = para;
+                pep.Tag_Flag = int.Parse(columns[14].Split(new char[] { '|' })[0]);
+                double pep_mass = 0.0;
+                pep.Mods = Modification.get_modSites(modSQ, proteinInfo, pep.Tag_Flag, ref pep_mass);
+                pep.Pepmass = pep_mass;
                 Spectra spec = new Spectra(title, charge, precursorMass, ms2peaks, precursorMH);
 
                 psm_help.Switch_PSM_Help(spec, pep);
@@ -976,7 +973,7 @@ namespace pBuild
                 // The match value is scaled by 100 and written with three decimals. For example,
                 // 0.8523 becomes 85.230.
                 sim *= 100;
-                sw.WriteLine(line_0 + "\t" + sim.ToString("F3"));
+                sw.WriteLine(psm_line + "\t" + sim.ToString("F3"));
             }
             sr.Close();
             sw.Close();

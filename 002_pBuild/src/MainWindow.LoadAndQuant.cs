@@ -213,7 +213,7 @@ namespace pBuild
         {
         // Per-PSM set of names already counted. It is rebuilt every iteration so that
         // deduplication does not carry across PSMs.
-        Hashtable title_part_hash = new Hashtable();
+        Hashtable counted_mod_hash = new Hashtable();
 
         ObservableCollection<Modification> mod_site_list = Modification.get_modSites(psms[i].Mod_sites);
 
@@ -221,9 +221,9 @@ namespace pBuild
 
         for (int j = 0; j < mod_site_list.Count; j++)
           {
-          if (title_part_hash[mod_site_list[j].Mod_name] == null)
+          if (counted_mod_hash[mod_site_list[j].Mod_name] == null)
             {
-            title_part_hash[mod_site_list[j].Mod_name] = 1;
+            counted_mod_hash[mod_site_list[j].Mod_name] = 1;
 
             ///////////////
 
@@ -311,15 +311,15 @@ namespace pBuild
 
       ObservableCollection<PEAK> peaks = new ObservableCollection<PEAK>();
 
-      double retTime = 0;
+      double pep_mass = 0;
 
       ////////
 
-      double Pepmass = read_peaks(pf2_path, ms2_scan_hash[(int) title_hash[Fid]], Spect_num, dta_num, ref peaks, ref retTime, ref charge);
+      double max_intensity = read_peaks(pf2_path, ms2_scan_hash[(int) title_hash[Fid]], Spect_num, dta_num, ref peaks, ref pep_mass, ref charge);
 
       ////////
 
-      return new Spectra(title, charge, retTime, peaks, Pepmass);
+      return new Spectra(title, charge, pep_mass, peaks, max_intensity);
       }
 
 
@@ -406,13 +406,8 @@ namespace pBuild
 
       ////////////////////////////////
 
-      List<PEAK> pairPeaks = null;
-
       // Unlike the other overload, no mass tolerances are copied onto psm_help_quant here.
-      pairPeaks = psm_help_quant.Match3(ms2_quant_help2);
-
-
-      return pairPeaks;
+      return psm_help_quant.Match3(ms2_quant_help2);
       }
 
 
@@ -649,7 +644,7 @@ namespace pBuild
           ApplicationCommands.Copy.Execute(null, protein_data);
           }
         }
-      catch (System.Exception ex)
+      catch (System.Exception)
         {
         }
       }
@@ -663,9 +658,9 @@ namespace pBuild
 
       dialog.Filter = "task files (*.tsk)|*.tsk";
 
-      System.Windows.Forms.DialogResult folderDialog = dialog.ShowDialog();
+      System.Windows.Forms.DialogResult dialog_result = dialog.ShowDialog();
 
-      if (folderDialog == System.Windows.Forms.DialogResult.Cancel)
+      if (dialog_result == System.Windows.Forms.DialogResult.Cancel)
         {
         return;
         }
@@ -791,7 +786,7 @@ namespace pBuild
 
           // Neutral mass from m/z: z * m/z minus (z - 1) proton masses. For example, m/z 500.5 at
           // charge 2 gives 1001.0 - 1.00727647012 = 999.99272352988.
-          psms[j].Spectra_mass = sp.Pepmass * sp.Charge - (sp.Charge - 1) * 1.00727647012;
+          psms[j].Spectra_mass = sp.Pepmass * sp.Charge - (sp.Charge - 1) * PSM_Help.Proton;
           
           // Converts the ppm error to Da against the recomputed mass. For example, 10 ppm of 1000
           // Da is 0.01 Da.
@@ -917,13 +912,11 @@ namespace pBuild
         // together in this loop.
         int hash_index = 0;
 
-        string str;
-
         foreach (DictionaryEntry entry in task.title_PF2_Path)
           {
-          str = (string) entry.Value + ".pf2idx";
+          string pf2index_path = (string) entry.Value + ".pf2idx";
 
-          ms2_scan_hash.Add(File_Help.read_ms2_index(str));
+          ms2_scan_hash.Add(File_Help.read_ms2_index(pf2index_path));
 
           title_hash[(string) entry.Key] = hash_index++;
           }
@@ -1273,7 +1266,7 @@ namespace pBuild
 
       List<double> retTimes = new List<double>();
 
-      List<int> trail_nums = new List<int>();
+      List<int> charges = new List<int>();
 
       for (int index = 0; index < psms.Count; index++)
         {
@@ -1323,13 +1316,13 @@ namespace pBuild
 
           /////////
 
-          trail_nums.Add(int.Parse(temp_psm_title_parts[3]));
+          charges.Add(int.Parse(temp_psm_title_parts[3]));
           }
         }
 
       ObservableCollection<PEAK> peaks = new ObservableCollection<PEAK>();
 
-      double retTime = 0;
+      double pep_mass = 0;
 
       int charge = int.Parse(title_parts[3]);
 
@@ -1340,13 +1333,13 @@ namespace pBuild
         int.TryParse(title_parts[4], out selected_dta_num);
         }
 
-      double Pepmass = read_peaks(pf2_path, ms2_scan_hash[(int) title_hash[title_parts[0]]], int.Parse(title_parts[1]), selected_dta_num, ref peaks, ref retTime, ref charge);
+      double max_intensity = read_peaks(pf2_path, ms2_scan_hash[(int) title_hash[title_parts[0]]], int.Parse(title_parts[1]), selected_dta_num, ref peaks, ref pep_mass, ref charge);
 
-      Spectra spectra = new Spectra(title, charge, retTime, peaks, Pepmass);
+      Spectra spectra = new Spectra(title, charge, pep_mass, peaks, max_intensity);
 
       ////////
 
-      psm_help.Switch_PSM_Help(spectra, peptides, retTimes, trail_nums);
+      psm_help.Switch_PSM_Help(spectra, peptides, retTimes, charges);
 
       /////////
 
@@ -1427,9 +1420,9 @@ namespace pBuild
 
       dialog.Filter = "mgf files (*.mgf)|*.mgf";
 
-      System.Windows.Forms.DialogResult folderDialog = dialog.ShowDialog();
+      System.Windows.Forms.DialogResult dialog_result = dialog.ShowDialog();
 
-      if (folderDialog == System.Windows.Forms.DialogResult.Cancel)
+      if (dialog_result == System.Windows.Forms.DialogResult.Cancel)
         {
         return;
         }

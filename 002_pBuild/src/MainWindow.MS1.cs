@@ -73,20 +73,20 @@ namespace pBuild
                 // Scale_Height and Scale_Width are kept proportional to the plot size. For
                 // example, a height going from 400 to 600 multiplies Scale_Height by 1.5. The zero
                 // check skips the first sizing, when no old size exists.
-                double scale_height = Ladder_Help.Height;
+                double old_height = Ladder_Help.Height;
                 Ladder_Help.Height = display_tab.ActualHeight;
-                if (scale_height != 0)
+                if (old_height != 0)
                 {
-                    Ladder_Help.Scale_Height = Ladder_Help.Scale_Height * Ladder_Help.Height / scale_height;
+                    Ladder_Help.Scale_Height = Ladder_Help.Scale_Height * Ladder_Help.Height / old_height;
                 }
             }
             if (e.WidthChanged)
             {
-                double scale_width = Ladder_Help.Width;
+                double old_width = Ladder_Help.Width;
                 Ladder_Help.Width = frame_right.ActualWidth;
-                if (scale_width != 0)
+                if (old_width != 0)
                 {
-                    Ladder_Help.Scale_Width = Ladder_Help.Scale_Width * Ladder_Help.Width / scale_width;
+                    Ladder_Help.Scale_Width = Ladder_Help.Scale_Width * Ladder_Help.Width / old_width;
                 }
             }
 
@@ -204,7 +204,7 @@ namespace pBuild
                 // absolute value.
                 cur_ls.MouseDown += delegate (object s, OxyMouseDownEventArgs e)
                 {
-                    DataPoint dp = (DataPoint)(cur_ls.Points[1]);
+                    DataPoint dp = cur_ls.Points[1];
                     state_X.Text = dp.X.ToString("f5");
                     double inten = 0;
                     if (is_refresh)
@@ -701,8 +701,7 @@ namespace pBuild
         {
             try
             {
-                string CurrentDateTime = DateTime.Now.ToString("HH:mm:ss");
-                return CurrentDateTime;
+                return DateTime.Now.ToString("HH:mm:ss");
             }
             catch
             {

@@ -86,7 +86,7 @@ namespace pBuild
 
                 for (int i = 0; i < fragments.Count; i++)
                 {
-                    MouseButtonEventHandler f = null;
+                    MouseButtonEventHandler clear_modification_highlight = null;
                     MouseButtonEventHandler fragement_text_cm = null;
                     #region Fragment Display
                     RowDefinition fragment_row = new RowDefinition();
@@ -200,13 +200,12 @@ namespace pBuild
                                 run1.Foreground = new SolidColorBrush(Colors.Blue);
                                 run1.FontFamily = new FontFamily("Courier New");
                                 run1.FontSize = font_size;
-                                Run run1_elem = run1;
                                 // One handler is shared by every plain run in this fragment. It is
                                 // created lazily and resets the highlight borders in the
                                 // modification panel.
-                                if (f == null)
+                                if (clear_modification_highlight == null)
                                 {
-                                    f = (s, e) =>
+                                    clear_modification_highlight = (s, e) =>
                                     {
                                         var z = new Thickness(0);
                                         for (int n = 0; n < protein_SQ_cavas_grid.RowDefinitions.Count; n++)
@@ -220,7 +219,7 @@ namespace pBuild
                                         }
                                     };
                                 }
-                                run1_elem.MouseDown += f;
+                                run1.MouseDown += clear_modification_highlight;
                                 if (run1.Text.Length != 0)
                                     layer_text.Inlines.Add(run1);
                                 Run run2 = new Run(Sq.Substring(modifications[l].mod_site, 1));
@@ -232,14 +231,13 @@ namespace pBuild
                                 run2.FontFamily = new FontFamily("Courier New");
                                 run2.FontSize = font_size;
                                 run2.FontWeight = FontWeights.Bold;
-                                Run modification_run = run2;
                                 // The clicked modification's index is read back from the hidden
                                 // tooltip. It is used as the row in protein_SQ_cavas_grid, so
                                 // mod_index must match that grid's row order. The scroll offset
                                 // assumes each row is about font_size0 high.
                                 run2.MouseDown += (s, e) =>
                                 {
-                                    ToolTip this_tool = modification_run.ToolTip as ToolTip;
+                                    ToolTip this_tool = run2.ToolTip as ToolTip;
                                     int modification_num = (int)this_tool.Content;
                                     for (int n = 0; n < protein_SQ_cavas_grid.RowDefinitions.Count; n++)
                                     {
@@ -265,10 +263,9 @@ namespace pBuild
                             run3.Foreground = new SolidColorBrush(Colors.Blue);
                             run3.FontFamily = new FontFamily("Courier New");
                             run3.FontSize = font_size;
-                            Run run_elem = run3;
-                            if (f == null)
+                            if (clear_modification_highlight == null)
                             {
-                                f = (s, e) =>
+                                clear_modification_highlight = (s, e) =>
                                 {
                                     var z = new Thickness(0);
                                     for (int n = 0; n < protein_SQ_cavas_grid.RowDefinitions.Count; n++)
@@ -280,7 +277,7 @@ namespace pBuild
                                     }
                                 };
                             }
-                            run_elem.MouseDown += f;
+                            run3.MouseDown += clear_modification_highlight;
                             if (run3.Text.Length != 0)
                                 layer_text.Inlines.Add(run3);
                             ident_border.Child = layer_text;
@@ -533,10 +530,10 @@ namespace pBuild
         private void backgroundWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             BackgroundWorker sd = sender as BackgroundWorker;
-            int fdr_end = e.ProgressPercentage;
+            int percent = e.ProgressPercentage;
             // The PSM count is shown once the loader reports 40, or when the FDR worker reports
             // 100.
-            if ((sd == backgroundWorker && fdr_end == 40) || (sd == backgroundWorker_fdr && fdr_end == 100))
+            if ((sd == backgroundWorker && percent == 40) || (sd == backgroundWorker_fdr && percent == 100))
             {
                 display_size.Text = psms.Count.ToString();
             }
@@ -544,7 +541,7 @@ namespace pBuild
             {
                 // These step values are the only ones that change the status text. Other
                 // percentages just move the bar.
-                switch (fdr_end)
+                switch (percent)
                 {
                     case 0:
                         {
@@ -751,14 +748,14 @@ namespace pBuild
         private void protein_show_all_clk(object sender, RoutedEventArgs e)
         {
             initial_Protein();
-            ObservableCollection<Protein> list2 = protein_panel.identification_proteins;
+            ObservableCollection<Protein> proteins = protein_panel.identification_proteins;
             // A new collection is sorted by descending PSM count. IDs are renumbered from 1 on the
             // Protein objects themselves, which are shared with identification_proteins.
-            list2 = new ObservableCollection<Protein>(from a in list2 orderby a.psm_index.Count descending select a);
-            for (int i = 0; i < list2.Count; i++)
-                list2[i].ID = i + 1;
-            protein_data.ItemsSource = list2;
-            display_size.Text = list2.Count.ToString();
+            proteins = new ObservableCollection<Protein>(from a in proteins orderby a.psm_index.Count descending select a);
+            for (int i = 0; i < proteins.Count; i++)
+                proteins[i].ID = i + 1;
+            protein_data.ItemsSource = proteins;
+            display_size.Text = proteins.Count.ToString();
         }
         #endregion
         #endregion

@@ -296,15 +296,15 @@ namespace pBuild
             // The last annotation of the FDR model is the draggable line. When the mouse is
             // released, its Y is copied into the FDR textbox, which sits second to last in fdr_btn
             // before the Filter button is added.
-            LineAnnotation annotation3 = Model_FDR.Annotations.Last() as LineAnnotation;
-            annotation3.MouseUp += (s, e) =>
+            LineAnnotation fdr_line = Model_FDR.Annotations.Last() as LineAnnotation;
+            fdr_line.MouseUp += (s, e) =>
             {
                 TextBox tb = (this.fdr_btn.Children[this.fdr_btn.Children.Count - 2] as TextBox);
-                tb.Text = ((double)annotation3.Y).ToString("P2");
+                tb.Text = fdr_line.Y.ToString("P2");
                 // Shrinks the stroke and font that the annotation enlarges while it is being
                 // dragged. This assumes every MouseUp follows such an enlargement.
-                annotation3.StrokeThickness /= 3;
-                annotation3.FontSize -= 4;
+                fdr_line.StrokeThickness /= 3;
+                fdr_line.FontSize -= 4;
                 Model_FDR.InvalidatePlot(false);
                 e.Handled = true;
             };
@@ -489,8 +489,7 @@ namespace pBuild
             {
                 if (psms[i].Is_target_flag)
                 {
-                    bool flag = psms[i].is_Contaminant();
-                    if (flag)
+                    if (psms[i].is_Contaminant())
                     {
                         continue;
                     }

@@ -295,20 +295,20 @@ namespace pBuild
             string title = selected_psm.Title;
             // The title splits on '.' and ' ' into the raw file key, the scan number, and further
             // fields. Field 4 is read as the charge below.
-            string[] temp_ = title.Split(new char[] { '.', ' ' });
-            string scan_total = temp_[0];
-            int scan_current = int.Parse(temp_[1]);
+            string[] title_fields = title.Split(new char[] { '.', ' ' });
+            string raw_name = title_fields[0];
+            int scan_current = int.Parse(title_fields[1]);
             int temp_num = scan_current - 1;
             // Finds the nearest survey scan before the MS2 scan. This loop has no lower bound, so
             // it relies on such a scan existing.
-            while (ms1_scan_hash[(int)title_hash[scan_total]][temp_num] == null)
+            while (ms1_scan_hash[(int)title_hash[raw_name]][temp_num] == null)
             {
                 temp_num--;
             }
             double ret = 0.0;
             ObservableCollection<PEAK> peaks = new ObservableCollection<PEAK>();
-            string pf1_path = task.get_pf1_path(scan_total);
-            double pepmass_1 = read_peaks(pf1_path, ms1_scan_hash[(int)title_hash[scan_total]], temp_num, 0, ref peaks, ref ret);
+            string pf1_path = task.get_pf1_path(raw_name);
+            double pepmass_1 = read_peaks(pf1_path, ms1_scan_hash[(int)title_hash[raw_name]], temp_num, 0, ref peaks, ref ret);
             // Scan_relative goes back to 0, because this is the starting survey scan for the
             // selected PSM.
             selected_ms1 = new Spectra_MS1(peaks, temp_num, 0, selected_ms1.Pepmass_ms2, selected_ms1.Pepmass_theory, selected_ms1.Charge, pepmass_1);
@@ -326,12 +326,12 @@ namespace pBuild
             }
             else
             {
-                string[] stringSeparators_ = selected_psm.Title.Split(new char[] { '.', ' ' });
-                int scan_num = int.Parse(stringSeparators_[1]);
+                string[] title_parts = selected_psm.Title.Split(new char[] { '.', ' ' });
+                int scan_num = int.Parse(title_parts[1]);
                 int charge = 0;
                 // TryParse leaves charge at 0 when the field is not a number, which then becomes
                 // part of the lookup key.
-                int.TryParse(stringSeparators_[4], out charge);
+                int.TryParse(title_parts[4], out charge);
 
                 //Nth_quantification_hash
                 List <string> title_list = new List<string>();
@@ -474,8 +474,7 @@ namespace pBuild
         {
             for (int i = 0; i < AxisPoints.Count; i++)
             {
-                Point axis_point = new Point(0, 0);
-                axis_point = Point3DTo2D(AxisPoints[i]);
+                Point axis_point = Point3DTo2D(AxisPoints[i]);
                 // Labels are matched to their 3D anchors by index, so AxisPoints and the
                 // axis_canvas children must be added in the same order.
                 Canvas.SetLeft(axis_canvas.Children[i], axis_point.X);
@@ -496,8 +495,7 @@ namespace pBuild
         {
             for (int i = 0; i < TextPoints.Count; i++)
             {
-                Point text_point = new Point();
-                text_point = Point3DTo2D(TextPoints[i]);
+                Point text_point = Point3DTo2D(TextPoints[i]);
 
                 // TextPoints and the text_canvas children must stay parallel. AddAxis2 adds each
                 // point and its TextBlock in the same order.
@@ -643,12 +641,12 @@ namespace pBuild
                 double angle = Vector3D.AngleBetween(va, vb);
                 // The sign of the cross product along y gives the direction of the turn. Zero
                 // means there is no horizontal movement, so the rotation stays as it was.
-                int testVariable = Math.Sign(Vector3D.DotProduct(axis, Vector3D.CrossProduct(_previousPosition3D, currentPosition3D)));
-                if (testVariable != 0)
+                int direction = Math.Sign(Vector3D.DotProduct(axis, Vector3D.CrossProduct(_previousPosition3D, currentPosition3D)));
+                if (direction != 0)
                 {
                     // The turn is composed with the stored rotation as a quaternion, so repeated
                     // drags add up without drift between axis and angle.
-                    Quaternion delta = new Quaternion(axis * testVariable, -angle);
+                    Quaternion delta = new Quaternion(axis * direction, -angle);
 
                     // Get the current orientantion from the RotateTransform3D
                     Quaternion q = new Quaternion(_rotation.Axis, _rotation.Angle);
@@ -756,8 +754,7 @@ namespace pBuild
         private Matrix3D TryWorldToViewportTransform()
         {
             // Start to calcuate the world to camera transfrom matrix
-            Matrix3D matrix;
-            matrix = TryWorldToCameraTransform();
+            Matrix3D matrix = TryWorldToCameraTransform();
 
             // Append camera transform matirx to result matrix
             //  camera's projection matrix transform points from position relative
@@ -770,8 +767,7 @@ namespace pBuild
             //  3D viewport space the inverse of camera's projection matrix
             //  transform points from position relative to the camera to 2D
             //  projection space
-            Matrix3D nMatrix = GetHomogeneousToViewportTransform();
-            matrix.Append(nMatrix);
+            matrix.Append(GetHomogeneousToViewportTransform());
             return matrix;
         }
         // get the matrix that transform from a point in projection space to

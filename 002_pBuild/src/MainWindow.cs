@@ -385,7 +385,7 @@ namespace pBuild
                             {
                                 // Converts neutral mass to m/z: (M + z * proton mass) / z.
                                 // Example: M = 1000, z = 2 gives 501.00728.
-                                theory_iostope.mz.Add((isotope.mass[j] + 1.00727647012 * selected_ms1.Charge) / selected_ms1.Charge);
+                                theory_iostope.mz.Add((isotope.mass[j] + PSM_Help.Proton * selected_ms1.Charge) / selected_ms1.Charge);
                                 theory_iostope.intensity.Add(isotope.prop[j]);
                             }
                         }
@@ -416,7 +416,7 @@ namespace pBuild
                             {
                                 if (isotope.prop[i] >= 0.01)
                                 {
-                                    theory_iostope.mz.Add((isotope.mass[i] + 1.00727647012 * selected_ms1.Charge) / selected_ms1.Charge);
+                                    theory_iostope.mz.Add((isotope.mass[i] + PSM_Help.Proton * selected_ms1.Charge) / selected_ms1.Charge);
                                     theory_iostope.intensity.Add(isotope.prop[i]);
                                 }
                             }
@@ -450,7 +450,7 @@ namespace pBuild
                             {
                                 if (isotope.prop[i] >= 0.01)
                                 {
-                                    theory_iostope.mz.Add((isotope.mass[i] + 1.00727647012 * selected_ms1.Charge) / selected_ms1.Charge);
+                                    theory_iostope.mz.Add((isotope.mass[i] + PSM_Help.Proton * selected_ms1.Charge) / selected_ms1.Charge);
                                     theory_iostope.intensity.Add(isotope.prop[i]);
                                 }
                             }
@@ -475,7 +475,7 @@ namespace pBuild
                         {
                             if (isotope.prop[i] >= 0.01)
                             {
-                                theory_iostope.mz.Add((isotope.mass[i] + 1.00727647012 * selected_ms1.Charge) / selected_ms1.Charge);
+                                theory_iostope.mz.Add((isotope.mass[i] + PSM_Help.Proton * selected_ms1.Charge) / selected_ms1.Charge);
                                 theory_iostope.intensity.Add(isotope.prop[i]);
                             }
                         }
@@ -498,12 +498,11 @@ namespace pBuild
             if (e.ChangedButton == MouseButton.Left && e.ClickCount == 2)
             {
                 dis_help = new Display_Help(dis_help.Psm_help, dis_help.ddh, dis_help.ddhms1);
-                PlotModel model = null;
 
                 if (dis_help.Psm_help == null)
                 { return; }
 
-                model = dis_help.display_ms2(dis_help.Psm_help.Peptide_Number);
+                PlotModel model = dis_help.display_ms2(dis_help.Psm_help.Peptide_Number);
 
                 model.Axes[1].Reset();
                 model.Axes[3].Reset();
@@ -783,7 +782,7 @@ namespace pBuild
 
         public List<PEAK_MS1> get_List(double mz)
         {
-            int start_scan = Display_Detail_Help_MS1.Start_Scan;
+            int scan_count = Display_Detail_Help_MS1.Start_Scan;
             List<PEAK_MS1> peak_ms1 = new List<PEAK_MS1>();
             if (selected_psm == null)
             {
@@ -797,7 +796,7 @@ namespace pBuild
             // so the first lookup is the selected scan itself. Each lookup may move scan_num
             // further down past missing scans, and the next step continues from there.
             int scan_num = selected_ms1.Scan + 1;
-            for (int i = 0; i < start_scan; i++)
+            for (int i = 0; i < scan_count; i++)
             {
                 scan_num--;
                 peak_ms1.Add(get_ms1_mz(mz, ref scan_num, raw_name, 0));
@@ -810,8 +809,8 @@ namespace pBuild
             // The forward walk starts after the selected scan, which is already included in the
             // backward half.
             scan_num = selected_ms1.Scan;
-            start_scan = Display_Detail_Help_MS1.End_Scan;
-            for (int i = 0; i < start_scan; i++)
+            scan_count = Display_Detail_Help_MS1.End_Scan;
+            for (int i = 0; i < scan_count; i++)
             {
                 scan_num++;
                 peak_ms1.Add(get_ms1_mz(mz, ref scan_num, raw_name, 1));
@@ -822,10 +821,10 @@ namespace pBuild
 
         private void draw_chrom(double mz1, double mz2)
         {
-            List<PEAK_MS1> model1 = get_List(mz1);
-            List<PEAK_MS1> model2 = get_List(mz2);
+            List<PEAK_MS1> peaks1 = get_List(mz1);
+            List<PEAK_MS1> peaks2 = get_List(mz2);
 
-            Display_Help ms1 = new Display_Help(model1, model2);
+            Display_Help ms1 = new Display_Help(peaks1, peaks2);
             PlotModel model = ms1.display_chromatogram(mz1, mz2);
 
             Model_Window popup = new Model_Window(model, "Chromatogram", true);
@@ -879,18 +878,18 @@ namespace pBuild
             string[] titles = selected_psm.Title.Split(new char[] { '.', ' ' });
             string raw_name = titles[0];
             int scan = int.Parse(titles[1]);
-            int three_d_range = int.Parse(titles[3]);
-            int charge = 0;
-            // A "dta" field marks no charge, and charge stays 0.
+            int charge = int.Parse(titles[3]);
+            int dta_num = 0;
+            // A "dta" field marks no precursor number, and dta_num stays 0.
             if (titles[4] != "dta")
             {
-                int.TryParse(titles[4], out charge);
+                int.TryParse(titles[4], out dta_num);
             }
 
             string path = task.get_pf2_path(raw_name);
             ObservableCollection<PEAK> peaks = new ObservableCollection<PEAK>();
-            double scan_range_start = 0;
-            read_peaks(path, ms2_scan_hash[(int)title_hash[raw_name]], scan, charge, ref peaks, ref scan_range_start, ref three_d_range);
+            double pep_mass = 0;
+            read_peaks(path, ms2_scan_hash[(int)title_hash[raw_name]], scan, dta_num, ref peaks, ref pep_mass, ref charge);
 
             string seq = selected_psm.Sq;
             double masss = 0;
@@ -904,7 +903,7 @@ namespace pBuild
             for (int i = 0; i < seq.Length - 1; i++)
             {
                 masss += Config_Help.mass_index[1, seq[i] - 'A'];
-                double m = masss + 1.00727647012;
+                double m = masss + PSM_Help.Proton;
 
                 if (ION.addB(mz_with_score, m, seq, i, 0, aa_int))
                 {
@@ -919,7 +918,7 @@ namespace pBuild
                 masss += Config_Help.mass_index[1, seq[i] - 'A'];
                 // y ions add water (18.0105647) and a proton to the C-terminal residue sum,
                 // running from the C terminus down to position 1.
-                double m = masss + 1.00727647012 + 18.0105647;
+                double m = masss + PSM_Help.Proton + 18.0105647;
 
                 if (ION.addY(mz_with_score, m, seq, i, 0, aa_int))
                 {

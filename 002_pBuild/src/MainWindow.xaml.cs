@@ -356,7 +356,7 @@ namespace pBuild
                     return;
                 propertyChanged(this, new PropertyChangedEventArgs(name));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -395,10 +395,10 @@ namespace pBuild
         /// </summary>
         private void Initial_aa()
         {
-            int num = 0;
+            int aa_index = 0;
             for (int index = 0; index < 26; ++index)
             {
-                char ch = (char)(65 + index);
+                char ch = (char)('A' + index);
                 switch (ch)
                 {
                     // These letters are left at the array default of 0, the same value as 'A', so
@@ -414,7 +414,7 @@ namespace pBuild
                         this.aa_int[index] = this.aa_int[8];
                         break;
                     default:
-                        this.aa_int[index] = num++;
+                        this.aa_int[index] = aa_index++;
                         break;
                 }
             }
@@ -521,7 +521,7 @@ namespace pBuild
                 if (this.startPage.recent_taskInfo.Count == 0)
                     this.recent_tasks.Visibility = Visibility.Hidden;
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 System.Windows.Application.Current.Shutdown();
             }
@@ -553,17 +553,15 @@ namespace pBuild
                 this.task_treeView.Visibility = Visibility.Visible;
                 this.frame_left.MinWidth = 90.0;
                 this.frame_left.Width = new GridLength(0.2, GridUnitType.Star);
-                TabItem tabItem1 = this.summary_tab.Items[0] as TabItem;
-                TabItem tabItem2 = this.summary_tab.Items[1] as TabItem;
-                TabItem tabItem3 = this.summary_tab.Items[2] as TabItem;
-                tabItem1.Visibility = Visibility.Visible;
-                tabItem3.Visibility = Visibility.Visible;
+                TabItem summary_tab0 = this.summary_tab.Items[0] as TabItem;
+                TabItem summary_tab2 = this.summary_tab.Items[2] as TabItem;
+                summary_tab0.Visibility = Visibility.Visible;
+                summary_tab2.Visibility = Visibility.Visible;
                 this.summary_tab.SelectedIndex = 0;
-                TabItem tabItem4 = this.display_tab.Items[0] as TabItem;
-                TabItem tabItem5 = this.display_tab.Items[1] as TabItem;
-                TabItem tabItem6 = this.display_tab.Items[2] as TabItem;
-                tabItem4.Visibility = Visibility.Visible;
-                tabItem6.Visibility = Visibility.Visible;
+                TabItem display_tab0 = this.display_tab.Items[0] as TabItem;
+                TabItem display_tab2 = this.display_tab.Items[2] as TabItem;
+                display_tab0.Visibility = Visibility.Visible;
+                display_tab2.Visibility = Visibility.Visible;
             }
             else if (this.task_flag == "pNovo")
             {
@@ -584,19 +582,17 @@ namespace pBuild
                 // 90-unit minimum that the pFind layout sets.
                 this.frame_left.MinWidth = 0.0;
                 this.frame_left.Width = new GridLength(0.0);
-                TabItem tabItem1 = this.summary_tab.Items[0] as TabItem;
-                TabItem tabItem2 = this.summary_tab.Items[1] as TabItem;
-                TabItem tabItem3 = this.summary_tab.Items[2] as TabItem;
-                tabItem1.Visibility = Visibility.Hidden;
-                tabItem3.Visibility = Visibility.Hidden;
+                TabItem summary_tab0 = this.summary_tab.Items[0] as TabItem;
+                TabItem summary_tab2 = this.summary_tab.Items[2] as TabItem;
+                summary_tab0.Visibility = Visibility.Hidden;
+                summary_tab2.Visibility = Visibility.Hidden;
                 // Tabs 0 and 2 are hidden in this layout, so selection moves to tab 1, the only
                 // visible one.
                 this.summary_tab.SelectedIndex = 1;
-                TabItem tabItem4 = this.display_tab.Items[0] as TabItem;
-                TabItem tabItem5 = this.display_tab.Items[1] as TabItem;
-                TabItem tabItem6 = this.display_tab.Items[2] as TabItem;
-                tabItem4.Visibility = Visibility.Hidden;
-                tabItem6.Visibility = Visibility.Hidden;
+                TabItem display_tab0 = this.display_tab.Items[0] as TabItem;
+                TabItem display_tab2 = this.display_tab.Items[2] as TabItem;
+                display_tab0.Visibility = Visibility.Hidden;
+                display_tab2.Visibility = Visibility.Hidden;
                 this.allMenu.Visibility = Visibility.Hidden;
                 this.allToolBar.Visibility = Visibility.Hidden;
                 this.peptide_display_item_btn.Visibility = Visibility.Hidden;
@@ -630,8 +626,7 @@ namespace pBuild
         private void MainWindow_SourceInitialized(object sender, EventArgs e)
         {
             WindowInteropHelper windowInteropHelper = new WindowInteropHelper(this);
-            IntPtr handle = windowInteropHelper.Handle;
-            HwndSource hwndSource = HwndSource.FromHwnd(handle);
+            HwndSource hwndSource = HwndSource.FromHwnd(windowInteropHelper.Handle);
             hwndSource.AddHook(new HwndSourceHook(this.WndProc));
         }
 

@@ -51,9 +51,9 @@ namespace pBuild
                         string[] tmp = str.Split(new char[] { ',' });
                         // translate(x,y): only y changes, so "translate(120.5,300)" becomes
                         // "translate(120.5,295.0000)".
-                        double line_width = double.Parse(tmp[1], CultureInfo.InvariantCulture);
-                        line_width = line_width - 5;
-                        string str2 = tmp[0] + "," + line_width.ToString("F4", CultureInfo.InvariantCulture);
+                        double label_y = double.Parse(tmp[1], CultureInfo.InvariantCulture);
+                        label_y = label_y - 5;
+                        string str2 = tmp[0] + "," + label_y.ToString("F4", CultureInfo.InvariantCulture);
                         // Replace swaps every copy of the coordinate text in the line, not only
                         // the one inside translate(...).
                         tmp_line = line.Replace(str, str2);
@@ -77,19 +77,19 @@ namespace pBuild
                         int tmp3_index = tmp2.IndexOf(')');
                         string str = tmp2.Substring(0, tmp3_index);
                         string[] tmp = str.Split(new char[] { ',' });
-                        double line_width = double.Parse(tmp[1], CultureInfo.InvariantCulture);
+                        double label_y = double.Parse(tmp[1], CultureInfo.InvariantCulture);
                         // SVG y grows downward, so a larger y lies below the recorded charge label
                         // and is moved 5 units; other labels are moved 3.
-                        if (line_width > match_line_height)
+                        if (label_y > match_line_height)
                         {
-                            line_width = line_width - 5;
-                            string str2 = tmp[0] + "," + line_width.ToString("F4", CultureInfo.InvariantCulture);
+                            label_y = label_y - 5;
+                            string str2 = tmp[0] + "," + label_y.ToString("F4", CultureInfo.InvariantCulture);
                             tmp_line = line.Replace(str, str2);
                         }
                         else
                         {
-                            line_width = line_width - 3;
-                            string str3 = tmp[0] + "," + line_width.ToString("F4", CultureInfo.InvariantCulture);
+                            label_y = label_y - 3;
+                            string str3 = tmp[0] + "," + label_y.ToString("F4", CultureInfo.InvariantCulture);
                             tmp_line = line.Replace(str, str3);
                         }
                     }
@@ -101,9 +101,9 @@ namespace pBuild
                         int tmp3_index = tmp2.IndexOf(')');
                         string str = tmp2.Substring(0, tmp3_index);
                         string[] tmp = str.Split(new char[] { ',' });
-                        double line_width = double.Parse(tmp[1], CultureInfo.InvariantCulture);
-                        line_width = line_width - 5;
-                        string str2 = tmp[0] + "," + line_width.ToString("F4", CultureInfo.InvariantCulture);
+                        double label_y = double.Parse(tmp[1], CultureInfo.InvariantCulture);
+                        label_y = label_y - 5;
+                        string str2 = tmp[0] + "," + label_y.ToString("F4", CultureInfo.InvariantCulture);
                         tmp_line = line.Replace(str, str2);
                     }
                     else if (items[1] == "y")
@@ -114,9 +114,9 @@ namespace pBuild
                         int tmp3_index = tmp2.IndexOf(')');
                         string str = tmp2.Substring(0, tmp3_index);
                         string[] tmp = str.Split(new char[] { ',' });
-                        double line_width = double.Parse(tmp[1], CultureInfo.InvariantCulture);
-                        line_width = line_width - 3;
-                        string str2 = tmp[0] + "," + line_width.ToString("F4", CultureInfo.InvariantCulture);
+                        double label_y = double.Parse(tmp[1], CultureInfo.InvariantCulture);
+                        label_y = label_y - 3;
+                        string str2 = tmp[0] + "," + label_y.ToString("F4", CultureInfo.InvariantCulture);
                         tmp_line = line.Replace(str, str2);
                     }
                 }

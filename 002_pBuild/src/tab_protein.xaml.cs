@@ -31,8 +31,8 @@ namespace pBuild
             }
             else
             {
-                var tmp = protein_group_data.SelectedItem as Protein_Group;
-                selected_protein = tmp == null ? null : tmp.Protein;
+                var selected_group = protein_group_data.SelectedItem as Protein_Group;
+                selected_protein = selected_group == null ? null : selected_group.Protein;
             }
             if (selected_protein == null)
             {
@@ -40,8 +40,7 @@ namespace pBuild
             }
             int alphabet_num = protein_panel.pddh.alphabet_num_per_row;
             // Rebuilds the fragments on every selection so they match the current row width.
-            List<Protein_Fragment> pfs = Protein_Help.split(selected_protein, psms, alphabet_num);
-            selected_protein.fragments = pfs;
+            selected_protein.fragments = Protein_Help.split(selected_protein, psms, alphabet_num);
             protein_coverage_tb.Text = selected_protein.Coverage.ToString("P1");
             double font_size_protein = 15;
             double font_size_modification = 12;
@@ -55,8 +54,8 @@ namespace pBuild
             // Clears both rows and children, so the legend is rebuilt from scratch each time.
             protein_SQ_cavas_grid.RowDefinitions.Clear();
             protein_SQ_cavas_grid.Children.Clear();
-            var res = selected_protein.modification;
-            for (int i = 0; i < res.Count; i++)
+            var modifications = selected_protein.modification;
+            for (int i = 0; i < modifications.Count; i++)
             {
                 RowDefinition rd = new RowDefinition();
                 rd.Height = GridLength.Auto;
@@ -79,51 +78,50 @@ namespace pBuild
                 border.BorderThickness = new Thickness(0);
                 sp.Children.Add(border);
                 TextBlock tb = new TextBlock();
-                tb.Text = res[i].modification;
-                tb.Text += ": " + res[i].mod_count;
+                tb.Text = modifications[i].modification;
+                tb.Text += ": " + modifications[i].mod_count;
                 tb.FontSize = font_size;
                 tb.Foreground = new SolidColorBrush(c);
                 tb.VerticalAlignment = VerticalAlignment.Center;
                 ContextMenu cm = new ContextMenu();
-                MenuItem save_clipboard = new MenuItem();
-                save_clipboard.Header = "Show Spectra";
+                MenuItem show_spectra = new MenuItem();
+                show_spectra.Header = "Show Spectra";
                 // Shows the PSMs of this protein whose Mod_sites contain the modification name,
                 // then switches to summary tab 1.
-                save_clipboard.Click += (s, e) =>
+                show_spectra.Click += (s, e) =>
                 {
                     // The name is taken back out of the label text, everything before the first
                     // ':'. A name that itself contains ':' gets cut short.
                     string mod = tb.Text;
                     int idx = mod.IndexOf(':');
                     string mod_str = mod.Substring(0, idx);
-                    ObservableCollection<PSM> tmp = new ObservableCollection<PSM>();
+                    ObservableCollection<PSM> mod_psms = new ObservableCollection<PSM>();
                     for (int j = 0; j < selected_protein.psm_index.Count; j++)
                     {
-                        string s1 = psms[selected_protein.psm_index[j]].Mod_sites;
                         // Contains is a substring test, so a name that is part of a longer name
                         // also matches PSMs carrying the longer one.
-                        if (s1.Contains(mod_str))
+                        if (psms[selected_protein.psm_index[j]].Mod_sites.Contains(mod_str))
                         {
-                            tmp.Add(psms[selected_protein.psm_index[j]]);
+                            mod_psms.Add(psms[selected_protein.psm_index[j]]);
                         }
                     }
-                    display_psms = tmp;
+                    display_psms = mod_psms;
                     data.ItemsSource = display_psms;
                     display_size.Text = display_psms.Count().ToString();
                     summary_tab.SelectedIndex = 1;
                 };
-                cm.Items.Add(save_clipboard);
+                cm.Items.Add(show_spectra);
 
-                MenuItem save_clipboard2 = new MenuItem();
-                save_clipboard2.Header = "Copy Modification";
-                save_clipboard2.Click += (s, e) =>
+                MenuItem copy_modification = new MenuItem();
+                copy_modification.Header = "Copy Modification";
+                copy_modification.Click += (s, e) =>
                 {
                     string mod = tb.Text;
                     int idx = mod.IndexOf(':');
                     string mod_str = mod.Substring(0, idx);
                     copyToClipboard(mod_str);
                 };
-                cm.Items.Add(save_clipboard2);
+                cm.Items.Add(copy_modification);
                 tb.ContextMenu = cm;
                 border.Child = tb;
             }
