@@ -16,8 +16,7 @@ namespace pBuild
             // string.
             try
             {
-                int id = int.Parse(s1);
-                return (Config_Help.label_name[id]);
+                return Config_Help.label_name[int.Parse(s1)];
             }
             catch (Exception)
             {

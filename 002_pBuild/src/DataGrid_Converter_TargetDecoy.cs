@@ -8,8 +8,7 @@ namespace pBuild
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // value must be a bool; null or any other type throws on the cast.
-            bool b = (bool)value;
-            if (b)
+            if ((bool)value)
             {
                 return "target";
             }

@@ -23,7 +23,7 @@ namespace pBuild
                     {
                         evi.ScanTime = chrom.Select(peak => peak.scan).ToList();
                     }
-                    actual.Add(chrom.Select(peak => (double)peak.intensity).ToList());
+                    actual.Add(chrom.Select(peak => peak.intensity).ToList());
                 }
                 evi.TheoricalIsotopicMZList.Add(isotope.mz);
                 evi.TheoricalIsotopicPeakList.Add(isotope.intensity);
